@@ -4,11 +4,9 @@ using System.Windows;
 using System.Linq;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using System.Windows.Media.Media3D;
-using Autodesk.Revit.UI.Events;
 using System.Windows.Controls;
 
 namespace ALBETRA

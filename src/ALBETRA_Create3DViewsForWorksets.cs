@@ -3,7 +3,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using System.Windows.Controls;
-using Autodesk.Revit.DB.Electrical;
 using Document = Autodesk.Revit.DB.Document;
 using System.Linq;
 
