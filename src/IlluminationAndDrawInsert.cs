@@ -312,7 +312,7 @@ namespace ALBETRA
         }
         /// <summary>
         /// Moves each group center vertically to the highest floor face hit by a vertical probe
-        /// around it. X and Y are kept.
+        /// around it, plus the sign height. X and Y are kept.
         /// </summary>
         private Dictionary<XYZ, List<int>> CorrectHeightOfThePoint(Dictionary<Element, Transform> floorElementsTransform, Dictionary<XYZ, List<int>> groupsCentersWithTypes, double alturaCartelmm)
         {
@@ -377,13 +377,13 @@ namespace ALBETRA
                         }
                     }
                 }
-                // With no hit the point keeps its own height.
+                // With no hit the sign height is added to the point's own height.
                 if (listOfIntersectins.Count == 0)
                 {
                     higherIntersection = currentKeyXYZ;
                 }
 
-                XYZ correctedGroupCenter = new XYZ(currentKeyXYZ.X, currentKeyXYZ.Y, higherIntersection.Z);
+                XYZ correctedGroupCenter = new XYZ(currentKeyXYZ.X, currentKeyXYZ.Y, higherIntersection.Z + alturaCartelinFeet);
                 // The types list is shared with the input dictionary, not copied.
                 correctedGroupsCenters[correctedGroupCenter] = kvp.Value;
             }
@@ -459,7 +459,7 @@ namespace ALBETRA
             return allColumn;
         }
         /// <summary>
-        /// Tests the face normal's Z component against 0.001. Non-planar faces always return false.
+        /// True when the face normal's Z component is within 0.001 of 1 or -1. Non-planar faces always return false.
         /// </summary>
         private bool IsHorizontalFace(Face face)
         {
@@ -467,7 +467,7 @@ namespace ALBETRA
             if (planarFace != null)
             {
                 XYZ normal = planarFace.FaceNormal;
-                return Math.Abs(normal.Z) < 0.001; // Adjust tolerance as needed
+                return 1 - Math.Abs(normal.Z) < 0.001; // Adjust tolerance as needed
             }
             return false;
         }

@@ -133,7 +133,7 @@ namespace ALBETRA
             }
         }
 
-        private void alturaPiso_TextChanged(object sender, System.Windows.Data.DataTransferEventArgs e)
+        private void alturaPiso_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             if (double.TryParse(TextBox_AlturaPiso.Text, out double alturaPisoInput))
             {
