@@ -172,12 +172,11 @@ namespace Autodesk.Revit.DB
             }
         }
 
+        /// <summary>
+        /// A user subcategory; its name must be new in the parent (else ArgumentException).
+        /// </summary>
         public Category NewSubcategory(Category parentCategory, string name)
         {
-            if (parentCategory.SubCategories[name] != null)
-            {
-                throw new ArgumentException("The subcategory " + name + " already exists.");
-            }
             Category subcategory = new Category(document.NewId(), name, parentCategory);
             parentCategory.SubCategoryList.Add(name, subcategory);
             return subcategory;

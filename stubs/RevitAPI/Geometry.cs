@@ -104,17 +104,15 @@ namespace Autodesk.Revit.DB
 
     public class IntersectionResult
     {
-        internal IntersectionResult(XYZ point, UV uvPoint, double parameter, double distance)
+        internal IntersectionResult(XYZ point, UV uvPoint, double distance)
         {
             XYZPoint = point;
             UVPoint = uvPoint;
-            Parameter = parameter;
             Distance = distance;
         }
 
         public XYZ XYZPoint { get; }
         public UV UVPoint { get; }
-        public double Parameter { get; }
         public double Distance { get; }
     }
 
@@ -316,7 +314,7 @@ namespace Autodesk.Revit.DB
             {
                 return SetComparisonResult.Disjoint;
             }
-            results = new IntersectionResultArray { new IntersectionResult(point, ToUV(point), parameter, 0) };
+            results = new IntersectionResultArray { new IntersectionResult(point, ToUV(point), 0) };
             return SetComparisonResult.Overlap;
         }
 
@@ -326,7 +324,7 @@ namespace Autodesk.Revit.DB
         public override IntersectionResult Project(XYZ point)
         {
             XYZ foot = point - FaceNormal * (point - Origin).DotProduct(FaceNormal);
-            return Contains(foot) ? new IntersectionResult(foot, ToUV(foot), 0, point.DistanceTo(foot)) : null;
+            return Contains(foot) ? new IntersectionResult(foot, ToUV(foot), point.DistanceTo(foot)) : null;
         }
 
         public override XYZ Evaluate(UV parameters) => Origin + XVector * parameters.U + YVector * parameters.V;
@@ -400,14 +398,14 @@ namespace Autodesk.Revit.DB
             index == 0 ? start : index == 1 ? end : throw new ArgumentOutOfRangeException(nameof(index));
 
         /// <summary>
-        /// The nearest point of the bounded line; its parameter runs from 0 at the start to 1 at the end.
+        /// The nearest point of the bounded line.
         /// </summary>
         public IntersectionResult Project(XYZ point)
         {
             XYZ along = end - start;
             double parameter = Math.Max(0, Math.Min(1, (point - start).DotProduct(along) / along.DotProduct(along)));
             XYZ nearest = start + along * parameter;
-            return new IntersectionResult(nearest, null, parameter, point.DistanceTo(nearest));
+            return new IntersectionResult(nearest, null, point.DistanceTo(nearest));
         }
 
         /// <summary>
@@ -435,7 +433,7 @@ namespace Autodesk.Revit.DB
             {
                 return SetComparisonResult.Disjoint;
             }
-            resultArray = new IntersectionResultArray { new IntersectionResult(point, null, parameter, 0) };
+            resultArray = new IntersectionResultArray { new IntersectionResult(point, null, 0) };
             return SetComparisonResult.Overlap;
         }
     }
