@@ -141,11 +141,11 @@ namespace RevitHost
             }
             if (element is View view)
             {
-                IEnumerable<string> filters = view.GetFilters().Select(id => view.Document.GetElement(id).Name + (view.GetFilterVisibility(id) ? "" : " (hidden)"));
-                IEnumerable<string> hidden = new FilteredWorksetCollector(view.Document).Where(workset => view.GetWorksetVisibility(workset.Id) == WorksetVisibility.Hidden).Select(workset => workset.Name);
+                List<string> filters = view.GetFilters().Select(id => view.Document.GetElement(id).Name + (view.GetFilterVisibility(id) ? "" : " (hidden)")).ToList();
+                List<string> hidden = new FilteredWorksetCollector(view.Document).Where(workset => view.GetWorksetVisibility(workset.Id) == WorksetVisibility.Hidden).Select(workset => workset.Name).ToList();
                 return " (" + view.ViewType + ", " + view.DetailLevel + (view.IsTemplate ? ", template" : "") + ")"
-                    + (filters.Any() ? "; filters: " + string.Join(", ", filters) : "")
-                    + (hidden.Any() ? "; hidden worksets: " + string.Join(", ", hidden) : "");
+                    + (filters.Count > 0 ? "; filters: " + string.Join(", ", filters) : "")
+                    + (hidden.Count > 0 ? "; hidden worksets: " + string.Join(", ", hidden) : "");
             }
             return "";
         }

@@ -18,14 +18,17 @@ namespace ALBETRA.Tests
     internal static class Host
     {
         /// <summary>
-        /// Runs the command as Revit does and returns what its TaskDialogs printed.
+        /// Runs the command as Revit does, in the given working folder if any, and returns what its
+        /// TaskDialogs printed.
         /// </summary>
-        public static string Run(IExternalCommand command, Document document)
+        public static string Run(IExternalCommand command, Document document, string folder = null)
         {
             string message = "";
             TextWriter console = Console.Out;
+            string before = Environment.CurrentDirectory;
             StringWriter output = new StringWriter();
             Console.SetOut(output);
+            Environment.CurrentDirectory = folder ?? before;
             try
             {
                 Result result = command.Execute(new ExternalCommandData(new UIApplication(new UIDocument(document))), ref message, new ElementSet());
@@ -34,6 +37,7 @@ namespace ALBETRA.Tests
             finally
             {
                 Console.SetOut(console);
+                Environment.CurrentDirectory = before;
             }
             return output.ToString();
         }

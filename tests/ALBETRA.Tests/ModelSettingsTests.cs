@@ -41,16 +41,7 @@ namespace ALBETRA.Tests
 
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);
-            string before = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = folder;
-            try
-            {
-                Host.Run(new SubcategoriesManage(), doc);
-            }
-            finally
-            {
-                Environment.CurrentDirectory = before;
-            }
+            Host.Run(new SubcategoriesManage(), doc, folder);
 
             Assert.Equal(new[] { "Glass" }, SubcategoryNames(doc, BuiltInCategory.OST_GenericModel));
             Assert.Contains("Lamp", File.ReadAllText(Path.Combine(folder, @"F:\families1.txt")));
@@ -81,16 +72,7 @@ namespace ALBETRA.Tests
             tapDoc.Settings.Categories.NewSubcategory(Category.GetCategory(tapDoc, BuiltInCategory.OST_Walls), "Chrome");
             doc.AddElement(new Family("Tap", generic, tapDoc));
 
-            string before = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = Path.GetTempPath();
-            try
-            {
-                Host.Run(new SubcategoriesManage(), doc);
-            }
-            finally
-            {
-                Environment.CurrentDirectory = before;
-            }
+            Host.Run(new SubcategoriesManage(), doc, Path.GetTempPath());
 
             Assert.Equal(new[] { "OST_HiddenWallLines" }, SubcategoryNames(doc, BuiltInCategory.OST_Walls));
             Assert.Empty(SubcategoryNames(doc, BuiltInCategory.OST_CurtainWallPanels));
