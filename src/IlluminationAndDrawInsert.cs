@@ -934,7 +934,7 @@ namespace ALBETRA
                 // A column hit is replaced by the center of the nearest column face at the same
                 // height, so the sign sits centred on that face rather than at the probe's contact
                 // point.
-                if (newClosestpoint == columnClosestPointLeft || newClosestpoint == columnClosestPointRight || newClosestpoint == columnClosestPointUp || newClosestpoint == columnClosestPointDown)
+                if (newClosestpoint != currentGroupCenter && (newClosestpoint == columnClosestPointLeft || newClosestpoint == columnClosestPointRight || newClosestpoint == columnClosestPointUp || newClosestpoint == columnClosestPointDown))
                 {
                     Face closestFace = null;
                     double minDistance = double.MaxValue;

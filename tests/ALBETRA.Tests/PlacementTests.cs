@@ -141,12 +141,13 @@ namespace ALBETRA.Tests
             Element otherZone = Device(doc, alarm, new XYZ(2.2, 10.2, 4), "B");
             Element sounder = Device(doc, alarm, new XYZ(3, 11, 4), "A");
             Element powder = Device(doc, alarm, new XYZ(20, 19.5, 4), "A");
-            var lists = new List<List<Element>> { new List<Element> { hose, otherZone }, new List<Element> { sounder }, new List<Element>(), new List<Element>(), new List<Element> { powder } };
+            Element alone = Device(doc, alarm, new XYZ(10, 20, 4), "A");
+            var lists = new List<List<Element>> { new List<Element> { hose, otherZone }, new List<Element> { sounder }, new List<Element>(), new List<Element>(), new List<Element> { powder, alone } };
 
             PlaceSigns(doc, lists, hose.Parameters[0], "A", 2000, 1500, 2800, sign, true);
 
             FamilyInstance[] signs = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Where(instance => instance.Symbol == sign).ToArray();
-            Assert.Equal(2, signs.Length);
+            Assert.Equal(3, signs.Length);
             double height = 2000 * 3.28084 / 1000;
             // The hose and the sounder: on the wall face x = 0, facing it.
             Assert.True(PointOf(signs[0]).IsAlmostEqualTo(new XYZ(0, 10.5, height)), PointOf(signs[0]).ToString());
@@ -157,6 +158,9 @@ namespace ALBETRA.Tests
             Assert.True(PointOf(signs[1]).IsAlmostEqualTo(new XYZ(22, 20, height)), PointOf(signs[1]).ToString());
             Assert.Equal(-Math.PI / 2, ((LocationPoint)signs[1].Location).Rotation, Precision);
             Assert.Equal(new[] { 0, 0, 0, 0, 1, 0, 0 }, Orders(signs[1]));
+            // A powder extinguisher alone, in line with the column but beyond the radius of it and of
+            // the wall: its sign keeps its own X and Y.
+            Assert.True(PointOf(signs[2]).IsAlmostEqualTo(new XYZ(10, 20, height)), PointOf(signs[2]).ToString());
         }
 
         [Fact]
