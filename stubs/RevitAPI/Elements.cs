@@ -230,11 +230,8 @@ namespace Autodesk.Revit.DB
     {
         public GraphicsStyle(Category category)
         {
-            GraphicsStyleCategory = category;
             Name = category.Name;
         }
-
-        public Category GraphicsStyleCategory { get; }
     }
 
     /// <summary>
@@ -249,7 +246,7 @@ namespace Autodesk.Revit.DB
         }
 
         public CurveElementType CurveElementType { get; }
-        public Element LineStyle { get; set; }
+        public Element LineStyle { get; }
     }
 
     public abstract class Location

@@ -8,9 +8,7 @@ namespace Autodesk.Revit.UI
 {
     public enum Result
     {
-        Failed = -1,
-        Succeeded = 0,
-        Cancelled = 1
+        Succeeded = 0
     }
 
     public interface IExternalCommand
@@ -119,13 +117,11 @@ namespace Autodesk.Revit.UI
     {
         public PushButtonData(string name, string text, string assemblyName, string className)
         {
-            Name = name;
             Text = text;
             AssemblyName = assemblyName;
             ClassName = className;
         }
 
-        public string Name { get; }
         public string Text { get; }
         public string AssemblyName { get; }
         public string ClassName { get; }

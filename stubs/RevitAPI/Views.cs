@@ -27,9 +27,7 @@ namespace Autodesk.Revit.DB
 
     public enum ViewDetailLevel
     {
-        Undefined,
         Coarse,
-        Medium,
         Fine
     }
 

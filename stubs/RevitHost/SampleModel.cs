@@ -1,4 +1,5 @@
-// Host example: a short sample model that holds what the add-in's commands read.
+// Host example: plays Revit's part for the add-in, here where Revit cannot be had. This file is its short
+// sample model, which holds what the add-in's commands read.
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
