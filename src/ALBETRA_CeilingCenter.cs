@@ -399,8 +399,9 @@ namespace ALBETRA
                     listy.Add(z);
                 }
                 // ИНИЦИАЛИЗАЦИЯ ИНДИКАТОРОВ ПЕРЕСЕЧЕНИЙ
-                XYZ pointa = new XYZ();
-                XYZ pointb = new XYZ();
+                // Null until a ray meets an edge.
+                XYZ pointa = null;
+                XYZ pointb = null;
 
                 // ПОИСК ПЕРЕСЕЧЕНИЙ К0 - LINE X AND SIDEFACES
                 foreach (Line xx in listx)
@@ -411,7 +412,11 @@ namespace ALBETRA
                         if (result == SetComparisonResult.Disjoint)
                             continue;
                         IntersectionResult curint = resultfin.Cast<IntersectionResult>().First();
-                        pointa = curint.XYZPoint;
+                        // The nearest edge toward -X is the crossing with the largest X.
+                        if (pointa == null || curint.XYZPoint.X > pointa.X)
+                        {
+                            pointa = curint.XYZPoint;
+                        }
                     }
                 }
                 // ПОИСК ПЕРЕСЕЧЕНИЙ К0 - LINE Y AND SIDEFACES
@@ -423,8 +428,17 @@ namespace ALBETRA
                         if (result == SetComparisonResult.Disjoint)
                             continue;
                         IntersectionResult curint = resultfin.Cast<IntersectionResult>().First();
-                        pointb = curint.XYZPoint;
+                        // The nearest edge toward -Y is the crossing with the largest Y.
+                        if (pointb == null || curint.XYZPoint.Y > pointb.Y)
+                        {
+                            pointb = curint.XYZPoint;
+                        }
                     }
+                }
+                // An element whose rays meet no edge has no module reference and stays where it is.
+                if (pointa == null || pointb == null)
+                {
+                    continue;
                 }
                 // РАСПРЕДЕЛЕНИЕ ЗНАЧЕНИЙ ПО МОДУЛЯМ
                 List<double> finallist = new List<double>();

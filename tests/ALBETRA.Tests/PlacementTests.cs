@@ -26,6 +26,12 @@ namespace ALBETRA.Tests
         {
             Document doc = new Document();
             Ceiling hostCeiling = WithBox(doc, new Ceiling(), new XYZ(0, 0, 9), new XYZ(20, 20, 10));
+            // Only the top face, which the module search reads: x 0 to 20 and y 40 to 60, with an
+            // opening x 8 to 12, y 45 to 55, whose edge x = 12 is listed before its edge x = 8.
+            XYZ[] outline = { new XYZ(0, 40, 10), new XYZ(20, 40, 10), new XYZ(20, 60, 10), new XYZ(0, 60, 10) };
+            XYZ[] opening = { new XYZ(12, 55, 10), new XYZ(12, 45, 10), new XYZ(8, 45, 10), new XYZ(8, 55, 10) };
+            Ceiling openCeiling = doc.AddElement(new Ceiling());
+            openCeiling.SetGeometry(new Solid(new[] { new PlanarFace(new[] { outline, opening }) }));
             Document linkDoc = new Document();
             Ceiling linkedCeiling = WithBox(linkDoc, new Ceiling(), new XYZ(0, 0, 9), new XYZ(20, 20, 10));
             doc.AddElement(new RevitLinkInstance(linkDoc, Transform.CreateTranslation(new XYZ(100, 0, 0))));
@@ -33,11 +39,12 @@ namespace ALBETRA.Tests
             FamilySymbol lampType = NewType(doc, BuiltInCategory.OST_ElectricalFixtures, "Lamp");
             FamilyInstance underHost = doc.AddElement(new FamilyInstance(lampType, new XYZ(4.7, 3, 9.5)));
             FamilyInstance underLink = doc.AddElement(new FamilyInstance(lampType, new XYZ(104.7, 3, 9.5)));
+            FamilyInstance besideOpening = doc.AddElement(new FamilyInstance(lampType, new XYZ(14.7, 47, 9.5)));
             ALBETRA_CeilingCenter command = new ALBETRA_CeilingCenter();
             double step = 600 / 304.8;
 
             var ceilings = Host.Call<Dictionary<Element, Transform>>(command, "FindCeilingElementsIncludingNested", doc);
-            Assert.Equal(new Element[] { hostCeiling, linkedCeiling }, ceilings.Keys);
+            Assert.Equal(new Element[] { hostCeiling, openCeiling, linkedCeiling }, ceilings.Keys);
             Assert.Null(ceilings[hostCeiling]);
             Assert.Equal(100, ceilings[linkedCeiling].Origin.X);
             // Selecting and pairing (GetElementCenters, ElementCeilingPair) name a WPF window: each
@@ -45,9 +52,10 @@ namespace ALBETRA.Tests
             var centers = new Dictionary<Element, XYZ>
             {
                 [underHost] = Host.Call<XYZ>(command, "GetElementCenter", underHost),
-                [underLink] = Host.Call<XYZ>(command, "GetElementCenter", underLink)
+                [underLink] = Host.Call<XYZ>(command, "GetElementCenter", underLink),
+                [besideOpening] = Host.Call<XYZ>(command, "GetElementCenter", besideOpening)
             };
-            var pairs = new Dictionary<Element, Element> { [underHost] = hostCeiling, [underLink] = linkedCeiling };
+            var pairs = new Dictionary<Element, Element> { [underHost] = hostCeiling, [underLink] = linkedCeiling, [besideOpening] = openCeiling };
             var offsets = Host.Call<Dictionary<Element, List<double>>>(command, "CalculateDistancesToCeiling", centers, pairs, ceilings, step);
             command.MoveElements(doc, offsets);
 
@@ -56,6 +64,9 @@ namespace ALBETRA.Tests
             Assert.Equal(9.5, PointOf(underHost).Z, Precision);
             Assert.Equal(100 + 2.5 * step, PointOf(underLink).X, Precision);
             Assert.Equal(1.5 * step, PointOf(underLink).Y, Precision);
+            // Counted from the nearest edge on each side: the opening's x = 12 and the outline's y = 40.
+            Assert.Equal(12 + 1.5 * step, PointOf(besideOpening).X, Precision);
+            Assert.Equal(40 + 3.5 * step, PointOf(besideOpening).Y, Precision);
         }
 
         [Fact]
