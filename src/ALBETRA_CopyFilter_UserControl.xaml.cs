@@ -85,8 +85,9 @@ namespace ALBETRA
         }
 
         /// <summary>
-        /// Templates and view types outside the list, such as schedules and sheets, are never
-        /// offered as source or target.
+        /// Templates, view types outside the list, such as schedules and sheets, and views that take
+        /// no visibility or graphics overrides (and so no filters) are never offered as source or
+        /// target.
         /// </summary>
         private IList<Autodesk.Revit.DB.View> GetAllViews(Document doc)
         {
@@ -113,9 +114,9 @@ namespace ALBETRA
             // Convert the FilteredElementCollector to a List<View>
             List<Autodesk.Revit.DB.View> allViews = viewCollector.Cast<Autodesk.Revit.DB.View>().ToList();
 
-            // Filter the collection to include only non-templates, allowed view types
+            // Filter the collection to include only non-templates, allowed view types that take filters
             allViews = allViews
-                .Where(view => !view.IsTemplate && allowedViewTypes.Contains(view.ViewType))
+                .Where(view => !view.IsTemplate && allowedViewTypes.Contains(view.ViewType) && view.AreGraphicsOverridesAllowed())
                 .OrderByDescending(view => view.Name)
                 .ToList();
 
@@ -249,7 +250,9 @@ namespace ALBETRA
                     {
                         // Получаем элемент вида по его Id
                         Autodesk.Revit.DB.View targetView = doc.GetElement(viewVM.ViewId) as Autodesk.Revit.DB.View;
-                        if (targetView == null)
+                        // The source view is skipped too when it is ticked as a target: removing
+                        // its filters below would reset the overrides that are copied from it.
+                        if (targetView == null || (selectedView != null && targetView.Id == selectedView.Id))
                             continue; // Если вид не найден, пропускаем
                                       // Получаем текущий список фильтров вида
                         ICollection<ElementId> currentFilters = targetView.GetFilters();

@@ -112,6 +112,11 @@ namespace Autodesk.Revit.DB
             }
         }
 
+        /// <summary>
+        /// False for rendered images, which take no visibility or graphics overrides.
+        /// </summary>
+        public bool AreGraphicsOverridesAllowed() => ViewType != ViewType.Rendering;
+
         public IList<ElementId> GetFilters() => filters.ToList();
 
         /// <summary>
