@@ -27,8 +27,8 @@ public partial class ALBETRA_CeilingCenter_UserControl : UserControl
     }
 
     /// <summary>
-    /// Same parsing rules as the offset box: blank keeps the value, invalid input resets to "0" and
-    /// so sets the step to 0.
+    /// Same parsing rules as the offset box, but for its lone minus sign: blank keeps the value,
+    /// invalid input resets to "0" and so sets the step to 0.
     /// </summary>
     private void TextboxCeilingStepValue_TextChangedRight(object sender, TextChangedEventArgs e)
     {

@@ -49,7 +49,8 @@ public partial class ALBETRA_Offset_Item_toSurface_UserControl : UserControl
     private void TextboxOffsetValue_TextChanged(object sender, TextChangedEventArgs e)
     {
         string userInput = textbox_offsetValue.Text.ToLower();
-        if (!string.IsNullOrWhiteSpace(userInput))
+        // A lone minus sign starts a negative offset: like a blank box, it keeps the last value.
+        if (!string.IsNullOrWhiteSpace(userInput) && userInput != "-")
         {
             if (double.TryParse(userInput, out double value))
             {
