@@ -156,22 +156,21 @@ namespace ALBETRA
                 foreach (ElementId id in familyIds)
                 {
                     Family family = doc.GetElement(id) as Family;
-                    // In-place families are skipped, so subcategories used only by them are not
-                    // counted as used and can be deleted later.
-                    if (family.FamilyCategory.Id == userCategory.Id && !(family.IsInPlace))
+                    if (family.FamilyCategory.Id == userCategory.Id)
                     {
-                        // Curtain wall panel families are never opened, so their user
-                        // subcategories all land in the delete set.
-                        if ((userCategory.Id.IntegerValue == (int)BuiltInCategory.OST_CurtainWallPanels))
-                        { 
-                            continue; 
-                        }
-                        
                         List<string> familySubCategories = new List<string>();
 
-                        // EditFamily opens a separate family document; it is closed without saving
-                        // once its subcategory names are read.
-                        Document famDoc = doc.EditFamily(family);
+                        // An in-place or otherwise non-editable family cannot be opened, so every
+                        // user subcategory of its category counts as used by it and none is deleted.
+                        if (family.IsInPlace || !family.IsEditable)
+                        {
+                            familySubCategories.AddRange(userCategoriesDict2[userCategory]);
+                        }
+                        else
+                        {
+                            // EditFamily opens a separate family document; it is closed without
+                            // saving once its subcategory names are read.
+                            Document famDoc = doc.EditFamily(family);
 
                             // Vamos a recorrer las categorías y subcategorías de esa familia
                             foreach (Category category in famDoc.Settings.Categories)
@@ -192,6 +191,7 @@ namespace ALBETRA
 
                             // Cierra el documento de familia
                             famDoc.Close(false);
+                        }
 
                             if (familySubCategories.Count > 0)
                             {

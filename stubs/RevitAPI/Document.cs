@@ -83,7 +83,7 @@ namespace Autodesk.Revit.DB
         }
 
         /// <summary>
-        /// The family's own document, to read; in-place families have none.
+        /// The family's own document, to read; in-place and non-editable families have none.
         /// </summary>
         public Document EditFamily(Family loadedFamily)
         {
@@ -91,9 +91,9 @@ namespace Autodesk.Revit.DB
             {
                 throw new InvalidOperationException("A family cannot be edited while a transaction is open.");
             }
-            if (loadedFamily.IsInPlace)
+            if (!loadedFamily.IsEditable)
             {
-                throw new ArgumentException("The family " + loadedFamily.Name + " is an in-place family.");
+                throw new ArgumentException("The family " + loadedFamily.Name + " is an in-place or non-editable family.");
             }
             return loadedFamily.FamilyDocument;
         }

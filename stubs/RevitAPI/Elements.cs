@@ -144,6 +144,11 @@ namespace Autodesk.Revit.DB
         public Category FamilyCategory { get; }
         public bool IsInPlace { get; }
 
+        /// <summary>
+        /// An in-place family, or one without a document of its own, cannot be opened.
+        /// </summary>
+        public bool IsEditable => !IsInPlace && FamilyDocument != null;
+
         internal Document FamilyDocument { get; }
     }
 

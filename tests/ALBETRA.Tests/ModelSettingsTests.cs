@@ -51,7 +51,7 @@ namespace ALBETRA.Tests
         }
 
         [Fact]
-        public void SubcategoriesSkipsBuiltInsLinesInPlaceAndCurtainPanelFamiliesAndMatchesNamesAcrossCategories()
+        public void SubcategoriesSkipsBuiltInsAndLinesKeepsWhatInPlaceAndCurtainPanelFamiliesMayUseAndMatchesNamesAcrossCategories()
         {
             Document doc = new Document();
             Categories categories = doc.Settings.Categories;
@@ -60,9 +60,10 @@ namespace ALBETRA.Tests
             Category generic = Category.GetCategory(doc, BuiltInCategory.OST_GenericModel);
             categories.NewSubcategory(walls, "Niche");
             categories.NewSubcategory(panels, "Panel glass");
+            categories.NewSubcategory(panels, "Old panel");
             categories.NewSubcategory(generic, "Chrome");
             categories.NewSubcategory(Category.GetCategory(doc, BuiltInCategory.OST_Lines), "Unused line");
-            // The in-place family would keep "Niche", the curtain panel "Panel glass", were they opened.
+            // The in-place family cannot be opened, so it keeps "Niche"; the curtain panel keeps "Panel glass".
             doc.AddElement(new Family("Wall niche", walls, null, isInPlace: true));
             Document panelDoc = new Document();
             panelDoc.Settings.Categories.NewSubcategory(Category.GetCategory(panelDoc, BuiltInCategory.OST_CurtainWallPanels), "Panel glass");
@@ -74,8 +75,8 @@ namespace ALBETRA.Tests
 
             Host.Run(new SubcategoriesManage(), doc, Path.GetTempPath());
 
-            Assert.Equal(new[] { "OST_HiddenWallLines" }, SubcategoryNames(doc, BuiltInCategory.OST_Walls));
-            Assert.Empty(SubcategoryNames(doc, BuiltInCategory.OST_CurtainWallPanels));
+            Assert.Equal(new[] { "Niche", "OST_HiddenWallLines" }, SubcategoryNames(doc, BuiltInCategory.OST_Walls));
+            Assert.Equal(new[] { "Panel glass" }, SubcategoryNames(doc, BuiltInCategory.OST_CurtainWallPanels));
             Assert.Equal(new[] { "Chrome" }, SubcategoryNames(doc, BuiltInCategory.OST_GenericModel));
             Assert.Equal(new[] { "OST_HiddenLines", "Unused line" }, SubcategoryNames(doc, BuiltInCategory.OST_Lines));
         }
