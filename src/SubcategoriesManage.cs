@@ -237,11 +237,20 @@ namespace ALBETRA
                 subCategories.Sort();
             }
 
-            // Abrir el archivo en modo de escritura (sobreescribir)
-            File.WriteAllLines(filePath1, linesFamilies);
-            
-            // Mensaje de éxito
-            TaskDialog.Show("Success", "File saved to " + filePath1);
+            // A report that cannot be written (no F: drive, no write access) is reported and left
+            // out; the subcategories are still deleted.
+            try
+            {
+                // Abrir el archivo en modo de escritura (sobreescribir)
+                File.WriteAllLines(filePath1, linesFamilies);
+
+                // Mensaje de éxito
+                TaskDialog.Show("Success", "File saved to " + filePath1);
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                TaskDialog.Show("Error", "File not saved to " + filePath1 + ": " + ex.Message);
+            }
 
 
 
@@ -253,26 +262,33 @@ namespace ALBETRA
             string filePath = @"F:\families2.txt";
 
             // Configura el writer de texto
-            using (StreamWriter writer = new StreamWriter(filePath))
+            try
             {
-                // Only categories with at least one user subcategory found inside a family are
-                // written here.
-                foreach (var entry in categorySubCategoriesDict)
+                using (StreamWriter writer = new StreamWriter(filePath))
                 {
-                    Category category = entry.Key;
-                    List<string> subCategories = entry.Value;
-
-                    // Escribir la categoría en el archivo
-                    writer.WriteLine("Category: " + category.Name);
-
-                    // Escribir las subcategorías
-                    foreach (var subCategory in subCategories)
+                    // Only categories with at least one user subcategory found inside a family are
+                    // written here.
+                    foreach (var entry in categorySubCategoriesDict)
                     {
-                        writer.WriteLine(subCategory);
-                    }
+                        Category category = entry.Key;
+                        List<string> subCategories = entry.Value;
 
-                    writer.WriteLine(); // Añadir una nueva línea para separar categorías
+                        // Escribir la categoría en el archivo
+                        writer.WriteLine("Category: " + category.Name);
+
+                        // Escribir las subcategorías
+                        foreach (var subCategory in subCategories)
+                        {
+                            writer.WriteLine(subCategory);
+                        }
+
+                        writer.WriteLine(); // Añadir una nueva línea para separar categorías
+                    }
                 }
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                TaskDialog.Show("Error", "File not saved to " + filePath + ": " + ex.Message);
             }
 
 
@@ -287,9 +303,8 @@ namespace ALBETRA
             {
                 if (categorySubCategoriesDict.ContainsKey(key))
                 {
-                    // Whatever survives this step is a name no opened family in the same category
-                    // uses; a category with no matching family keeps every name and all get
-                    // deleted.
+                    // Whatever survives this step is a name no family in the same category uses;
+                    // a category with no matching family keeps every name and all get deleted.
                     newCategorySubCategoriesDict[key].RemoveAll(item => categorySubCategoriesDict[key].Contains(item));
                 }
             }
@@ -300,24 +315,31 @@ namespace ALBETRA
 
 
             // Configura el writer de texto
-            using (StreamWriter writer = new StreamWriter(filePath2))
+            try
             {
-                foreach (var entry in newCategorySubCategoriesDict)
+                using (StreamWriter writer = new StreamWriter(filePath2))
                 {
-                    Category category = entry.Key;
-                    List<string> subCategories = entry.Value;
-
-                    // Escribir la categoría en el archivo
-                    writer.WriteLine("Category: " + category.Name);
-
-                    // Escribir las subcategorías
-                    foreach (var subCategory in subCategories)
+                    foreach (var entry in newCategorySubCategoriesDict)
                     {
-                        writer.WriteLine(subCategory);
-                    }
+                        Category category = entry.Key;
+                        List<string> subCategories = entry.Value;
 
-                    writer.WriteLine(); // Añadir una nueva línea para separar categorías
+                        // Escribir la categoría en el archivo
+                        writer.WriteLine("Category: " + category.Name);
+
+                        // Escribir las subcategorías
+                        foreach (var subCategory in subCategories)
+                        {
+                            writer.WriteLine(subCategory);
+                        }
+
+                        writer.WriteLine(); // Añadir una nueva línea para separar categorías
+                    }
                 }
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                TaskDialog.Show("Error", "File not saved to " + filePath2 + ": " + ex.Message);
             }
 
 

@@ -48,6 +48,19 @@ namespace ALBETRA.Tests
             Assert.Contains("Glass", File.ReadAllText(Path.Combine(folder, @"F:\families2.txt")));
             Assert.Contains("Frame", File.ReadAllText(Path.Combine(folder, @"F:\families3.txt")));
             Directory.Delete(folder, true);
+
+            // Reports that cannot be written are told of, and the purge still runs.
+            doc.Settings.Categories.NewSubcategory(generic, "Frame");
+            foreach (string report in new[] { @"F:\families1.txt", @"F:\families2.txt", @"F:\families3.txt" })
+            {
+                Directory.CreateDirectory(Path.Combine(folder, report));
+            }
+            string output = Host.Run(new SubcategoriesManage(), doc, folder);
+
+            Assert.Equal(new[] { "Glass" }, SubcategoryNames(doc, BuiltInCategory.OST_GenericModel));
+            Assert.Contains(@"File not saved to F:\families3.txt", output);
+            Assert.DoesNotContain("File saved", output);
+            Directory.Delete(folder, true);
         }
 
         [Fact]
