@@ -78,9 +78,9 @@ namespace ALBETRA
 
         private void BorderAll_OnMouseLeave(object sender, MouseEventArgs e)
         {
-            // OverrideCursor applies to the whole application. Leaving the grip sets it back to
-            // Arrow rather than clearing the override.
-            Mouse.OverrideCursor = Cursors.Arrow;
+            // OverrideCursor applies to the whole application. Leaving the grip clears the
+            // override, so every element shows its own cursor again.
+            Mouse.OverrideCursor = null;
         }
 
         private void BorderSouthEast_OnMouseEnter(object sender, MouseEventArgs e)

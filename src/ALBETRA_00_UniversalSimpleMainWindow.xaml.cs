@@ -96,12 +96,12 @@ public partial class ALBETRA_00_UniversalSimpleMainWindow : Window
     }
 
     /// <summary>
-    /// OverrideCursor applies to the whole application, so it is reset to the arrow when the
-    /// pointer leaves the grip.
+    /// OverrideCursor applies to the whole application, so it is cleared when the pointer
+    /// leaves the grip and every element shows its own cursor again.
     /// </summary>
     private void BorderAll_OnMouseLeave(object sender, MouseEventArgs e)
     {
-        Mouse.OverrideCursor = Cursors.Arrow;
+        Mouse.OverrideCursor = null;
     }
 
     private void BorderSouthEast_OnMouseEnter(object sender, MouseEventArgs e)
