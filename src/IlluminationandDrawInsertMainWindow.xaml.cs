@@ -53,6 +53,16 @@ namespace ALBETRA
         public Workset selectedCartelWorkset;
 
         /// <summary>
+        /// Each grid's rows for its chosen category. The text filter shows a part of them and
+        /// export reads the ticks of all of them, so a tick survives any filtering.
+        /// </summary>
+        private List<ElementPCIforDataGrid> rowsExtintorPolvo = new List<ElementPCIforDataGrid>();
+        private List<ElementPCIforDataGrid> rowsExtintorCO2 = new List<ElementPCIforDataGrid>();
+        private List<ElementPCIforDataGrid> rowsBIEs = new List<ElementPCIforDataGrid>();
+        private List<ElementPCIforDataGrid> rowsPulsador = new List<ElementPCIforDataGrid>();
+        private List<ElementPCIforDataGrid> rowsAvisadorAlarma = new List<ElementPCIforDataGrid>();
+
+        /// <summary>
         /// One grid or combo row per family type. The XAML binds to nameCombined and IsChecked by
         /// name, so renaming these properties breaks the bindings.
         /// </summary>
@@ -237,25 +247,30 @@ namespace ALBETRA
                 selectedExtintorPolvoCategory = ComboBoxCategoryExtintorPolvo.SelectedItem as Category;
                 // Rows are sorted by display name so that related types of one family stay
                 // together.
-                DataGridExtintorPolvo.ItemsSource = LookForFamilyTypeElementPCIUsingCategory(doc, selectedExtintorPolvoCategory)
+                rowsExtintorPolvo = LookForFamilyTypeElementPCIUsingCategory(doc, selectedExtintorPolvoCategory)
                     .OrderBy(item => item.nameCombined)
                     .ToList();
+                DataGridExtintorPolvo.ItemsSource = rowsExtintorPolvo;
             }
         }
 
         private void filterDataGridExtintorPolvo_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             string query = filterDataGridExtintorPolvo.Text.ToLower();
-            // An empty or whitespace query leaves the grid as it is.
+            // An empty or whitespace query shows every row of the category again.
             if (!string.IsNullOrWhiteSpace(query))
             {
-                // The list is rebuilt from the document on every keystroke and then filtered. The
+                // The category's rows are filtered on every keystroke, so their ticks stay. The
                 // lookup is case-insensitive because both sides are lower-cased.
-                DataGridExtintorPolvo.ItemsSource = LookForFamilyTypeElementPCIUsingCategory(doc, selectedExtintorPolvoCategory)
+                DataGridExtintorPolvo.ItemsSource = rowsExtintorPolvo
                     .Where(v => v.nameCombined.ToLower().Contains(query))
                     .ToList()
                     .OrderBy(item => item.nameCombined)
                     .ToList();
+            }
+            else
+            {
+                DataGridExtintorPolvo.ItemsSource = rowsExtintorPolvo;
             }
         }
 
@@ -278,9 +293,10 @@ namespace ALBETRA
             if (ComboBoxCategoryExtintorCO2.SelectedItem != null)
             {
                 selectedExtintorCO2Category = ComboBoxCategoryExtintorCO2.SelectedItem as Category;
-                DataGridExtintorCO2.ItemsSource = LookForFamilyTypeElementPCIUsingCategory(doc, selectedExtintorCO2Category)
+                rowsExtintorCO2 = LookForFamilyTypeElementPCIUsingCategory(doc, selectedExtintorCO2Category)
                     .OrderBy(item => item.nameCombined)
                     .ToList();
+                DataGridExtintorCO2.ItemsSource = rowsExtintorCO2;
             }
         }
 
@@ -289,11 +305,15 @@ namespace ALBETRA
             string query = filterDataGridExtintorCO2.Text.ToLower();
             if (!string.IsNullOrWhiteSpace(query))
             {
-                DataGridExtintorCO2.ItemsSource = LookForFamilyTypeElementPCIUsingCategory(doc, selectedExtintorCO2Category)
+                DataGridExtintorCO2.ItemsSource = rowsExtintorCO2
                     .Where(v => v.nameCombined.ToLower().Contains(query))
                     .ToList()
                     .OrderBy(item => item.nameCombined)
                     .ToList();
+            }
+            else
+            {
+                DataGridExtintorCO2.ItemsSource = rowsExtintorCO2;
             }
         }
 
@@ -316,9 +336,10 @@ namespace ALBETRA
             if (ComboBoxCategoryBIEs.SelectedItem != null)
             {
                 selectedBIEsCategory = ComboBoxCategoryBIEs.SelectedItem as Category;
-                DataGridBIEs.ItemsSource = LookForFamilyTypeElementPCIUsingCategory(doc, selectedBIEsCategory)
+                rowsBIEs = LookForFamilyTypeElementPCIUsingCategory(doc, selectedBIEsCategory)
                     .OrderBy(item => item.nameCombined)
                     .ToList();
+                DataGridBIEs.ItemsSource = rowsBIEs;
             }
         }
 
@@ -327,11 +348,15 @@ namespace ALBETRA
             string query = filterDataGridBIEs.Text.ToLower();
             if (!string.IsNullOrWhiteSpace(query))
             {
-                DataGridBIEs.ItemsSource = LookForFamilyTypeElementPCIUsingCategory(doc, selectedBIEsCategory)
+                DataGridBIEs.ItemsSource = rowsBIEs
                     .Where(v => v.nameCombined.ToLower().Contains(query))
                     .ToList()
                     .OrderBy(item => item.nameCombined)
                     .ToList();
+            }
+            else
+            {
+                DataGridBIEs.ItemsSource = rowsBIEs;
             }
         }
 
@@ -354,9 +379,10 @@ namespace ALBETRA
             if (ComboBoxCategoryPulsador.SelectedItem != null)
             {
                 selectedPulsadorCategory = ComboBoxCategoryPulsador.SelectedItem as Category;
-                DataGridPulsador.ItemsSource = LookForFamilyTypeElementPCIUsingCategory(doc, selectedPulsadorCategory)
+                rowsPulsador = LookForFamilyTypeElementPCIUsingCategory(doc, selectedPulsadorCategory)
                     .OrderBy(item => item.nameCombined)
                     .ToList();
+                DataGridPulsador.ItemsSource = rowsPulsador;
             }
         }
 
@@ -365,11 +391,15 @@ namespace ALBETRA
             string query = filterDataGridPulsador.Text.ToLower();
             if (!string.IsNullOrWhiteSpace(query))
             {
-                DataGridPulsador.ItemsSource = LookForFamilyTypeElementPCIUsingCategory(doc, selectedPulsadorCategory)
+                DataGridPulsador.ItemsSource = rowsPulsador
                     .Where(v => v.nameCombined.ToLower().Contains(query))
                     .ToList()
                     .OrderBy(item => item.nameCombined)
                     .ToList();
+            }
+            else
+            {
+                DataGridPulsador.ItemsSource = rowsPulsador;
             }
         }
 
@@ -377,12 +407,14 @@ namespace ALBETRA
         {
             DataGridAvisadorAlarma.IsEnabled = true;
             ComboBoxCategoryAvisadorAlarma.IsEnabled = true;
+            filterDataGridAvisadorAlarma.IsEnabled = true;
         }
 
         private void CheckBoxAvisadorAlarmaEnableTab_Unchecked(object sender, System.Windows.RoutedEventArgs e)
         {
             DataGridAvisadorAlarma.IsEnabled = false;
             ComboBoxCategoryAvisadorAlarma.IsEnabled = false;
+            filterDataGridAvisadorAlarma.IsEnabled = false;
         }
 
         private void ComboBoxSelectCategoryAvisadorAlarma_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
@@ -390,9 +422,10 @@ namespace ALBETRA
             if (ComboBoxCategoryAvisadorAlarma.SelectedItem != null)
             {
                 selectedAvisadorAlarmaCategory = ComboBoxCategoryAvisadorAlarma.SelectedItem as Category;
-                DataGridAvisadorAlarma.ItemsSource = LookForFamilyTypeElementPCIUsingCategory(doc, selectedAvisadorAlarmaCategory)
+                rowsAvisadorAlarma = LookForFamilyTypeElementPCIUsingCategory(doc, selectedAvisadorAlarmaCategory)
                     .OrderBy(item => item.nameCombined)
                     .ToList();
+                DataGridAvisadorAlarma.ItemsSource = rowsAvisadorAlarma;
             }
         }
 
@@ -401,21 +434,30 @@ namespace ALBETRA
             string query = filterDataGridAvisadorAlarma.Text.ToLower();
             if (!string.IsNullOrWhiteSpace(query))
             {
-                DataGridAvisadorAlarma.ItemsSource = LookForFamilyTypeElementPCIUsingCategory(doc, selectedAvisadorAlarmaCategory)
+                DataGridAvisadorAlarma.ItemsSource = rowsAvisadorAlarma
                     .Where(v => v.nameCombined.ToLower().Contains(query))
                     .ToList()
                     .OrderBy(item => item.nameCombined)
                     .ToList();
             }
+            else
+            {
+                DataGridAvisadorAlarma.ItemsSource = rowsAvisadorAlarma;
+            }
         }
 
         private void ExportInfotoMainFileButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
+            // Each export gathers the instances afresh, so a second click does not add them again.
+            listPCI_Elements_ExtintorPolvo.Clear();
+            listPCI_Elements_ExtintorCO2.Clear();
+            listPCI_Elements_BIE.Clear();
+            listPCI_Elements_Pulsador.Clear();
+            listPCI_Elements_Avisador.Clear();
             List<ElementPCIforDataGrid> dataFromExtintorPolvo = (DataGridExtintorPolvo.Items.Cast<ElementPCIforDataGrid>()).ToList();
-            // The ticked rows are read from the grid's current Items. Rows hidden by the text
-            // filter are not in Items and are not collected, even if they were ticked before
-            // filtering.
-            List<ElementPCIforDataGrid> selectedExtintorPolvo = (DataGridExtintorPolvo.Items.Cast<ElementPCIforDataGrid>().Where(item => item.IsChecked)).ToList();
+            // The ticked rows are read from all the rows of the grid's category, those hidden by
+            // the text filter too.
+            List<ElementPCIforDataGrid> selectedExtintorPolvo = (rowsExtintorPolvo.Where(item => item.IsChecked)).ToList();
             foreach (ElementPCIforDataGrid SelectedExtintorPolvoItem in selectedExtintorPolvo)
             {
                 ElementId SelectedExtintorPolvoItemFamilyTypeId = SelectedExtintorPolvoItem.FamilyTypeId;
@@ -441,14 +483,13 @@ namespace ALBETRA
                             }
                         }
                         // Matches are appended to the public list that another part of the program
-                        // reads after the window closes. The list is never cleared here, so each
-                        // click adds the matches again.
+                        // reads after the window closes.
                         listPCI_Elements_ExtintorPolvo.AddRange(elementToAdd);
                     }
                 }
             }
 
-            List<ElementPCIforDataGrid> selectedExtintorCO2 = (DataGridExtintorCO2.Items.Cast<ElementPCIforDataGrid>().Where(item => item.IsChecked)).ToList();
+            List<ElementPCIforDataGrid> selectedExtintorCO2 = (rowsExtintorCO2.Where(item => item.IsChecked)).ToList();
             foreach (ElementPCIforDataGrid SelectedExtintorCO2Item in selectedExtintorCO2)
             {
                 ElementId SelectedExtintorCO2ItemFamilyTypeId = SelectedExtintorCO2Item.FamilyTypeId;
@@ -472,7 +513,7 @@ namespace ALBETRA
                 }
             }
 
-            List<ElementPCIforDataGrid> selectedBIEs = (DataGridBIEs.Items.Cast<ElementPCIforDataGrid>().Where(item => item.IsChecked)).ToList();
+            List<ElementPCIforDataGrid> selectedBIEs = (rowsBIEs.Where(item => item.IsChecked)).ToList();
             foreach (ElementPCIforDataGrid SelectedBIEsItem in selectedBIEs)
             {
                 ElementId SelectedBIEsItemFamilyTypeId = SelectedBIEsItem.FamilyTypeId;
@@ -496,7 +537,7 @@ namespace ALBETRA
                 }
             }
 
-            List<ElementPCIforDataGrid> selectedPulsador = (DataGridPulsador.Items.Cast<ElementPCIforDataGrid>().Where(item => item.IsChecked)).ToList();
+            List<ElementPCIforDataGrid> selectedPulsador = (rowsPulsador.Where(item => item.IsChecked)).ToList();
             foreach (ElementPCIforDataGrid SelectedPulsadorItem in selectedPulsador)
             {
                 ElementId SelectedPulsadorItemFamilyTypeId = SelectedPulsadorItem.FamilyTypeId;
@@ -520,7 +561,7 @@ namespace ALBETRA
                 }
             }
 
-            List<ElementPCIforDataGrid> selectedAvisador = (DataGridAvisadorAlarma.Items.Cast<ElementPCIforDataGrid>().Where(item => item.IsChecked)).ToList();
+            List<ElementPCIforDataGrid> selectedAvisador = (rowsAvisadorAlarma.Where(item => item.IsChecked)).ToList();
             foreach (ElementPCIforDataGrid SelectedAvisadorItem in selectedAvisador)
             {
                 ElementId SelectedAvisadorItemFamilyTypeId = SelectedAvisadorItem.FamilyTypeId;
@@ -694,8 +735,8 @@ namespace ALBETRA
             collectorFamilyTypes.OfCategory((BuiltInCategory)category.Id.IntegerValue).WhereElementIsElementType();
             List<Element> allInstancesFromtype = collectorFamilyTypes.ToList();
 
-            // A new list of unchecked rows is built on every call, so reloading a grid drops any
-            // ticks the user had made.
+            // A new list of unchecked rows is built on every call, so choosing the category again
+            // drops any ticks the user had made.
             List<ElementPCIforDataGrid> ListFilteredFamilyTypes = allInstancesFromtype.Select(f => new ElementPCIforDataGrid()
             {
                 FamilyTypeId = f.Id,
