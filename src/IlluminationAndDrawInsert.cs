@@ -279,8 +279,9 @@ namespace ALBETRA
 
             foreach (Element floorElement in floorCollector)
             {
-                // Host floors are paired with the active project location's total transform.
-                Transform transform = doc.ActiveProjectLocation.GetTotalTransform();
+                // Host floors are already in host coordinates, the probes' own, so they take the
+                // identity transform.
+                Transform transform = Transform.Identity;
                 floorElementsTransform[floorElement] = transform;
             }
             linkedModelsIds = new FilteredElementCollector(doc).OfClass(typeof(RevitLinkInstance)).ToElementIds();
@@ -416,9 +417,9 @@ namespace ALBETRA
             
             foreach (Element column in columnElements)
             {
-                // Host elements take the active project location's transform. Linked ones take the
-                // link instance transform below.
-                Transform transform = doc.ActiveProjectLocation.GetTotalTransform();
+                // Host elements are already in host coordinates and take the identity transform.
+                // Linked ones take the link instance transform below.
+                Transform transform = Transform.Identity;
                 allColumn [column] = transform;
             }
             ICollection<ElementId> linkedModelsIds;
@@ -488,7 +489,7 @@ namespace ALBETRA
 
             foreach (Element wall in wallElements)
             {
-                Transform transform = doc.ActiveProjectLocation.GetTotalTransform();
+                Transform transform = Transform.Identity;
                 allWalls[wall] = transform;
             }
             ICollection<ElementId> linkedModelsIds;
@@ -600,7 +601,8 @@ namespace ALBETRA
                     }
                     // The list is filled in the order of parameterNames 1 to 7. Positions 0 to 4
                     // then line up with the five type slots and 5 to 6 with the two extra signs,
-                    // but only when the family has each name exactly once.
+                    // as long as the family has no name twice. A name the family lacks keeps its
+                    // position with null, and nothing is written there.
                     for (int i = 1; i <= 7; i++)
                     {
                         foreach (Autodesk.Revit.DB.Parameter parameter in parameters)
@@ -614,6 +616,10 @@ namespace ALBETRA
                                 continue;
                             }
                         }
+                        if (filteredParameterList.Count < i)
+                        {
+                            filteredParameterList.Add(null);
+                        }
                     }
 
 
@@ -621,12 +627,12 @@ namespace ALBETRA
                     // equipment lists.
                     for (int i = 0; i < 5; i++)
                     {
-                        filteredParameterList[i].Set(currentGroupTypes[i]) ;
+                        filteredParameterList[i]?.Set(currentGroupTypes[i]) ;
                     }
                     // The two remaining order parameters are always reset to 0.
                     for (int i = 5; i < 7; i++)
                     {
-                        filteredParameterList[i].Set(0);
+                        filteredParameterList[i]?.Set(0);
                     }
                 }
 
@@ -706,8 +712,9 @@ namespace ALBETRA
                         GeometryElement instanceGeom = geomInst.GetInstanceGeometry();
                         foreach (GeometryObject instanceGeomObj in instanceGeom)
                         {
-                            Solid instanceSolid = (Solid)instanceGeomObj;
-                            if (instanceSolid.Volume > 0)
+                            // Curves and points of the family's geometry carry no faces.
+                            Solid instanceSolid = instanceGeomObj as Solid;
+                            if (instanceSolid != null && instanceSolid.Volume > 0)
                             {
                                 Solid transformedSolid = SolidUtils.CreateTransformed(instanceSolid, currentTransform);
                                 foreach (Face face in transformedSolid.Faces)

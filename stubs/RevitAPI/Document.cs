@@ -41,7 +41,7 @@ namespace Autodesk.Revit.DB
 
         public Settings Settings { get; }
         public Creation.Document Create { get; }
-        public ProjectLocation ActiveProjectLocation { get; }
+        public ProjectLocation ActiveProjectLocation { get; set; }
 
         /// <summary>
         /// True while a transaction is open.
@@ -122,7 +122,10 @@ namespace Autodesk.Revit.DB
     {
         private readonly Transform totalTransform;
 
-        internal ProjectLocation(Transform totalTransform)
+        /// <summary>
+        /// The host's way to give a model shared coordinates other than its internal ones.
+        /// </summary>
+        public ProjectLocation(Transform totalTransform)
         {
             this.totalTransform = totalTransform;
         }

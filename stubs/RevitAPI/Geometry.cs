@@ -147,17 +147,29 @@ namespace Autodesk.Revit.DB
     /// </summary>
     public class GeometryInstance : GeometryObject
     {
-        private readonly List<Solid> symbolGeometry;
+        private readonly List<GeometryObject> symbolGeometry;
         private readonly Transform transform;
 
-        public GeometryInstance(IEnumerable<Solid> symbolGeometry, Transform transform)
+        /// <summary>
+        /// Solids and lines, in the family's own coordinates.
+        /// </summary>
+        public GeometryInstance(IEnumerable<GeometryObject> symbolGeometry, Transform transform)
         {
             this.symbolGeometry = symbolGeometry.ToList();
             this.transform = transform;
         }
 
-        public GeometryElement GetInstanceGeometry() =>
-            new GeometryElement(symbolGeometry.Select(solid => SolidUtils.CreateTransformed(solid, transform)));
+        public GeometryElement GetInstanceGeometry() => new GeometryElement(symbolGeometry.Select(Placed));
+
+        private GeometryObject Placed(GeometryObject geometry)
+        {
+            if (geometry is Solid solid)
+            {
+                return SolidUtils.CreateTransformed(solid, transform);
+            }
+            Line line = (Line)geometry;
+            return Line.CreateBound(transform.OfPoint(line.GetEndPoint(0)), transform.OfPoint(line.GetEndPoint(1)));
+        }
     }
 
     public class FaceArray : List<Face>

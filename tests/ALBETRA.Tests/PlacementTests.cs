@@ -94,16 +94,18 @@ namespace ALBETRA.Tests
         }
 
         /// <summary>
-        /// A floor, a wall along x = 0 and a column whose near face is x = 22, under a sign type
-        /// whose order parameters all start at 9.
+        /// A floor, a wall along x = 0 and a column whose near face is x = 22 (its family's geometry
+        /// holds a line too), in a model whose shared coordinates are not its internal ones, under
+        /// a sign type whose order parameters all start at 9.
         /// </summary>
         private static (Document doc, FamilySymbol sign) SignScene()
         {
-            Document doc = new Document();
+            Document doc = new Document { ActiveProjectLocation = new ProjectLocation(Transform.CreateTranslation(new XYZ(30, -20, 5))) };
             WithBox(doc, new Floor(), new XYZ(-5, -5, -1), new XYZ(45, 45, 0));
             WithBox(doc, new Wall { Category = Category.GetCategory(doc, BuiltInCategory.OST_Walls) }, new XYZ(-1, 0, 0), new XYZ(0, 40, 12));
             FamilyInstance column = doc.AddElement(new FamilyInstance(NewType(doc, BuiltInCategory.OST_StructuralColumns, "Column"), new XYZ(22.5, 20, 0)));
-            column.SetGeometry(new GeometryInstance(new[] { Solid.CreateBox(new XYZ(-0.5, -1, 0), new XYZ(0.5, 1, 12)) }, Transform.CreateTranslation(new XYZ(22.5, 20, 0))));
+            GeometryObject[] columnGeometry = { Solid.CreateBox(new XYZ(-0.5, -1, 0), new XYZ(0.5, 1, 12)), Line.CreateBound(new XYZ(0, 0, 0), new XYZ(0, 0, 12)) };
+            column.SetGeometry(new GeometryInstance(columnGeometry, Transform.CreateTranslation(new XYZ(22.5, 20, 0))));
             FamilySymbol sign = NewType(doc, BuiltInCategory.OST_SecurityDevices, "Cartel");
             sign.InstanceParameters.Add(new Parameter("Banderola", 0));
             foreach (string order in new[] { "BocaIncendioEquipada", "AvisadorSonoro", "PulsadorAlarma", "ExtintorCo2", "ExtintorPolvo", "NoUsarCasoIncendio", "NoUtilizarCasoEmergencia" })
@@ -206,7 +208,7 @@ namespace ALBETRA.Tests
         }
 
         [Fact]
-        public void PciDeviceWithoutLocationStopsTheRunAndNoSignTypePlacesNothing()
+        public void PciDeviceWithoutLocationStopsTheRunNoSignTypePlacesNothingAndAMissingOrderParameterIsLeftOut()
         {
             (Document doc, FamilySymbol sign) = SignScene();
             Element placed = Device(doc, NewType(doc, BuiltInCategory.OST_FireAlarmDevices, "Device"), new XYZ(2, 10, 4), "A");
@@ -218,6 +220,12 @@ namespace ALBETRA.Tests
             Assert.StartsWith("error_1", stop.Message);
             PlaceSigns(doc, lists.Select(list => list.Take(1).ToList()).ToList(), placed.Parameters[0], "A", 2000, 1500, 2800, null, false);
             Assert.Equal(before, new FilteredElementCollector(doc).Count());
+
+            // A sign type without the alarm button's order parameter still gets the other six.
+            sign.InstanceParameters.RemoveAll(parameter => parameter.Definition.Name == "Cartel_PulsadorAlarma_Orden");
+            PlaceSigns(doc, lists.Select(list => list.Take(1).ToList()).ToList(), placed.Parameters[0], "A", 2000, 1500, 2800, sign, false);
+            FamilyInstance placedSign = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Single(instance => instance.Symbol == sign && instance != unplaced);
+            Assert.Equal(new[] { 1, 0, 0, 0, 0, 0 }, Orders(placedSign));
         }
     }
 }
