@@ -10,7 +10,6 @@ namespace ALBETRA
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             UIDocument uiDoc = commandData.Application.ActiveUIDocument;
-            Document doc = uiDoc.Document;
 
             // The control gets the active UIDocument and holds it for use inside the modal dialog.
             ALBETRA_CopyFilter_UserControl usercontrol = new ALBETRA_CopyFilter_UserControl(uiDoc);
