@@ -29,27 +29,27 @@ namespace ALBETRA
             UIDocument uiDoc = uiApp.ActiveUIDocument;
             Autodesk.Revit.DB.Document doc = uiDoc.Document;
             // get the ceiling height step
-            ALBETRA_CeilingCenter_UserControl userControl1 = new ALBETRA_CeilingCenter_UserControl();
-            ALBETRA_00_UniversalSimpleMainWindow mainWindow = new ALBETRA_00_UniversalSimpleMainWindow(userControl1, 400, 260); // name of the UserControl window and width and height.
+            ALBETRA_CeilingCenter_UserControl userControl = new ALBETRA_CeilingCenter_UserControl();
+            ALBETRA_00_UniversalSimpleMainWindow mainWindow = new ALBETRA_00_UniversalSimpleMainWindow(userControl, 400, 260); // name of the UserControl window and width and height.
             // Blocks until the dialog closes. The searches below run whether or not the user
             // confirmed; only the move depends on userButtonPressed.
             mainWindow.ShowDialog();
-            ceilingStep = userControl1.ceilingStep;
+            ceilingStep = userControl.ceilingStep;
             // Millimetres to Revit internal feet, e.g. 600 mm / 304.8 = 1.9685 ft.
             ceilingStepFt = ceilingStep / 304.8;
 
-            // 1 step - get the info:  list of ceilings (including the nested links) and ElementId and MiddlePoint of elements to move. 
+            // get the info:  list of ceilings (including the nested links) and ElementId and MiddlePoint of elements to move. 
             Dictionary<Autodesk.Revit.DB.Element, Autodesk.Revit.DB.Transform> ceilingElementsTransform = FindCeilingElementsIncludingNested(doc);
             // Only selected elements with a point location are kept. All later steps work on this
             // set.
             Dictionary<Autodesk.Revit.DB.Element, XYZ> elementCenters = GetElementCenters(uiDoc);
-            // -> 1.1: "элемент": "ближайший потолок"
+            // "элемент": "ближайший потолок"
             Dictionary<Autodesk.Revit.DB.Element, Autodesk.Revit.DB.Element> elementToCeilingMap = ElementCeilingPair(doc, elementCenters, ceilingElementsTransform);
-            // -> 1.2: check the distance to nearest ceiling: "элемент": [dx, dy]
+            // check the distance to nearest ceiling: "элемент": [dx, dy]
             Dictionary<Autodesk.Revit.DB.Element, List<double>> distToCeiling = CalculateDistancesToCeiling(elementCenters, elementToCeilingMap, ceilingElementsTransform, ceilingStepFt);
 
-            // 2 step - move the elements
-            if (userControl1.userButtonPressed)
+            // move the elements
+            if (userControl.userButtonPressed)
             {
                 // If nothing was selected or no ceiling was found, the dictionary is empty and the
                 // transaction commits no change.
@@ -64,14 +64,13 @@ namespace ALBETRA
             Dictionary<Autodesk.Revit.DB.Element, Autodesk.Revit.DB.Transform> ceilingElementsTransform = new Dictionary<Autodesk.Revit.DB.Element, Autodesk.Revit.DB.Transform>();
 
             // Добавление ceilings из текущего документа (не более)
-            FilteredElementCollector collector1 = new FilteredElementCollector(doc);
-            collector1.OfClass(typeof(Ceiling));
-            foreach (Element ceiling in collector1)
+            FilteredElementCollector ceilingCollector = new FilteredElementCollector(doc);
+            ceilingCollector.OfClass(typeof(Ceiling));
+            foreach (Element ceiling in ceilingCollector)
             {
                 // A null transform marks a host-document ceiling. Later code branches on null
                 // instead of applying an identity transform.
-                Transform transform = null;  // null для дальнейшей обработки
-                ceilingElementsTransform[ceiling] = transform;
+                ceilingElementsTransform[ceiling] = null;  // null для дальнейшей обработки
             }
 
             // Добавление ceilings из всех связей
@@ -101,10 +100,10 @@ namespace ALBETRA
                     continue;
                 }
 
-                FilteredElementCollector collector2 = new FilteredElementCollector(linkDoc);
-                collector2.OfClass(typeof(Ceiling));
+                FilteredElementCollector linkCeilingCollector = new FilteredElementCollector(linkDoc);
+                linkCeilingCollector.OfClass(typeof(Ceiling));
                 // ИЗМЕНЕНИЕ ТРАНСФОРМАЦИИ ПОТОЛКА ЗАГРУЖЕННОЙ МОДЕЛИ
-                foreach (Element element in collector2)
+                foreach (Element element in linkCeilingCollector)
                 {
                     ceilingElementsTransform[element] = totalTransform;
                 }
@@ -199,12 +198,12 @@ namespace ALBETRA
                                             // to the vertical probe.
                                             if (!IsVerticalFace(geomFace))
                                             {
-                                                IntersectionResultArray Results;
-                                                SetComparisonResult Result = geomFace.Intersect(line, out Results);
+                                                IntersectionResultArray results;
+                                                SetComparisonResult result = geomFace.Intersect(line, out results);
 
-                                                if (Result == SetComparisonResult.Overlap)
+                                                if (result == SetComparisonResult.Overlap)
                                                 {
-                                                    foreach (IntersectionResult curIntersection in Results)
+                                                    foreach (IntersectionResult curIntersection in results)
                                                     {
                                                         intersectionPoints.Add(curIntersection.XYZPoint);
                                                         // Only the first intersection of each face is
@@ -223,12 +222,12 @@ namespace ALBETRA
                                         {
                                             if (!IsVerticalFace(geomFace))
                                             {
-                                                IntersectionResultArray Results;
-                                                SetComparisonResult Result = geomFace.Intersect(line, out Results);
+                                                IntersectionResultArray results;
+                                                SetComparisonResult result = geomFace.Intersect(line, out results);
 
-                                                if (Result == SetComparisonResult.Overlap)
+                                                if (result == SetComparisonResult.Overlap)
                                                 {
-                                                    foreach (IntersectionResult curIntersection in Results)
+                                                    foreach (IntersectionResult curIntersection in results)
                                                     {
                                                         intersectionPoints.Add(curIntersection.XYZPoint);
                                                         break;
@@ -311,7 +310,7 @@ namespace ALBETRA
                 Transform transform = ceilingElementsTransform[ceiling];
 
                 GeometryElement geomElement = ceiling.get_Geometry(new Options());
-                List<Line> sideFaces = new List<Line>();
+                List<Line> topEdges = new List<Line>();
                 foreach (GeometryObject geomObject in geomElement)
                 {
                     Solid curSolid = geomObject as Solid;
@@ -334,7 +333,7 @@ namespace ALBETRA
                                             Line line = edge.AsCurve() as Line;
                                             if (line != null)
                                             {
-                                                sideFaces.Add(line);
+                                                topEdges.Add(line);
                                             }
                                         }
                                     }
@@ -356,7 +355,7 @@ namespace ALBETRA
                                             Line line = edge.AsCurve() as Line;
                                             if (line != null)
                                             {
-                                                sideFaces.Add(line);
+                                                topEdges.Add(line);
                                             }
                                         }
                                     }
@@ -369,84 +368,84 @@ namespace ALBETRA
                 // ЛЕВЕЛ ЧИСЛА КООРДИНАТЫ Z ВЕРШИН ГРАНИ
                 List<double> allElevations = new List<double>();
 
-                foreach (Line line in sideFaces)
+                foreach (Line line in topEdges)
                 {
                     // The face is horizontal, so one endpoint's Z gives the elevation of the whole
                     // edge.
-                    double Elevation = line.GetEndPoint(0).Z;
-                    allElevations.Add(Elevation);
+                    double elevation = line.GetEndPoint(0).Z;
+                    allElevations.Add(elevation);
                 }
                 // Distinct collapses equal Z values, so each elevation gets one pair of rays.
                 List<double> finalElevations = allElevations.Distinct().ToList();
 
                 // ХОРДЫ ИЗ ТОЧКИ ДЛЯ ПОИСКА ПЕРЕСЕЧЕНИЯ
                 XYZ point = elementCenters[el];
-                List<Line> listx = new List<Line>();
-                List<Line> listy = new List<Line>();
+                List<Line> raysX = new List<Line>();
+                List<Line> raysY = new List<Line>();
 
-                foreach (double ev in finalElevations)
+                foreach (double elevation in finalElevations)
                 {
-                    XYZ point2x = new XYZ(point.X, point.Y, ev);
+                    XYZ rayStart = new XYZ(point.X, point.Y, elevation);
                     // A ray 200 ft long from the element toward -X at this elevation, and below a
                     // ray toward -Y. Edges more than 200 ft (about 61 m) away are not reached.
-                    XYZ y = new XYZ(point.X - 200, point.Y, ev);
-                    Line x = Line.CreateBound(point2x, y);
+                    XYZ rayEndX = new XYZ(point.X - 200, point.Y, elevation);
+                    Line rayX = Line.CreateBound(rayStart, rayEndX);
 
-                    XYZ point2y = new XYZ(point.X, point.Y - 200, ev);
-                    Line z = Line.CreateBound(point2x, point2y);
+                    XYZ rayEndY = new XYZ(point.X, point.Y - 200, elevation);
+                    Line rayY = Line.CreateBound(rayStart, rayEndY);
 
-                    listx.Add(x);
-                    listy.Add(z);
+                    raysX.Add(rayX);
+                    raysY.Add(rayY);
                 }
                 // ИНИЦИАЛИЗАЦИЯ ИНДИКАТОРОВ ПЕРЕСЕЧЕНИЙ
                 // Null until a ray meets an edge.
-                XYZ pointa = null;
-                XYZ pointb = null;
+                XYZ crossingX = null;
+                XYZ crossingY = null;
 
-                // ПОИСК ПЕРЕСЕЧЕНИЙ К0 - LINE X AND SIDEFACES
-                foreach (Line xx in listx)
+                // ПОИСК ПЕРЕСЕЧЕНИЙ - LINE X AND EDGES
+                foreach (Line rayX in raysX)
                 {
-                    foreach (Line al in sideFaces)
+                    foreach (Line edge in topEdges)
                     {
-                        SetComparisonResult result = xx.Intersect(al, out IntersectionResultArray resultfin);
+                        SetComparisonResult result = rayX.Intersect(edge, out IntersectionResultArray crossings);
                         if (result == SetComparisonResult.Disjoint)
                             continue;
-                        IntersectionResult curint = resultfin.Cast<IntersectionResult>().First();
+                        IntersectionResult crossing = crossings.Cast<IntersectionResult>().First();
                         // The nearest edge toward -X is the crossing with the largest X.
-                        if (pointa == null || curint.XYZPoint.X > pointa.X)
+                        if (crossingX == null || crossing.XYZPoint.X > crossingX.X)
                         {
-                            pointa = curint.XYZPoint;
+                            crossingX = crossing.XYZPoint;
                         }
                     }
                 }
-                // ПОИСК ПЕРЕСЕЧЕНИЙ К0 - LINE Y AND SIDEFACES
-                foreach (Line yy in listy)
+                // ПОИСК ПЕРЕСЕЧЕНИЙ - LINE Y AND EDGES
+                foreach (Line rayY in raysY)
                 {
-                    foreach (Line al in sideFaces)
+                    foreach (Line edge in topEdges)
                     {
-                        SetComparisonResult result = yy.Intersect(al, out IntersectionResultArray resultfin);
+                        SetComparisonResult result = rayY.Intersect(edge, out IntersectionResultArray crossings);
                         if (result == SetComparisonResult.Disjoint)
                             continue;
-                        IntersectionResult curint = resultfin.Cast<IntersectionResult>().First();
+                        IntersectionResult crossing = crossings.Cast<IntersectionResult>().First();
                         // The nearest edge toward -Y is the crossing with the largest Y.
-                        if (pointb == null || curint.XYZPoint.Y > pointb.Y)
+                        if (crossingY == null || crossing.XYZPoint.Y > crossingY.Y)
                         {
-                            pointb = curint.XYZPoint;
+                            crossingY = crossing.XYZPoint;
                         }
                     }
                 }
                 // An element whose rays meet no edge has no module reference and stays where it is.
-                if (pointa == null || pointb == null)
+                if (crossingX == null || crossingY == null)
                 {
                     continue;
                 }
                 // РАСПРЕДЕЛЕНИЕ ЗНАЧЕНИЙ ПО МОДУЛЯМ
-                List<double> finallist = new List<double>();
+                List<double> translation = new List<double>();
 
                 // Offset to the module centre. C# % keeps the dividend's sign, so -a % step lies
                 // in (-step, 0] when a >= 0. Example: step 2 ft, a = 4.7: -0.7 + 1 = 0.3, which
                 // moves the element to 5.0 ft from the edge, the middle of the third module.
-                double a = point.X - pointa.X;
+                double a = point.X - crossingX.X;
                 if (a < 0)
                 {
                     // Mirrored case. With a = -4.7: 0.7 - 1 = -0.3.
@@ -457,7 +456,7 @@ namespace ALBETRA
                     a = -a % ceilingStepFt + ceilingStepFt / 2;
                 }
 
-                double b = point.Y - pointb.Y;
+                double b = point.Y - crossingY.Y;
                 if (b < 0)
                 {
                     b = -b % ceilingStepFt - ceilingStepFt / 2;
@@ -468,10 +467,10 @@ namespace ALBETRA
                 }
 
                 // Order is [dx, dy]. MoveElements reads index 0 as X and index 1 as Y.
-                finallist.Add(a);
-                finallist.Add(b);
+                translation.Add(a);
+                translation.Add(b);
 
-                distances[el] = finallist;
+                distances[el] = translation;
             }
             return distances;
         }
