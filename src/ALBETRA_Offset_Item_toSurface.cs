@@ -38,7 +38,6 @@ namespace ALBETRA
 
             foreach (var floorElement in floorCollector)
             {
-                Transform defaultTransform = doc.ActiveProjectLocation.GetTotalTransform();
                 floorElementsTransform[floorElement] = null;
             }
 
@@ -171,13 +170,13 @@ namespace ALBETRA
                     if (intersectionPoints.Count > 0 & chosenTypeFloor)
                     {
                         // get the closest position for each selected element
-                        double maxHeight = 10000000000000000000;
+                        double minDistance = 10000000000000000000;
                         foreach (XYZ pointZ in intersectionPoints)
                         {
-                            if (Math.Abs(pointZ.Z - pointElement.Z) < maxHeight)
+                            if (Math.Abs(pointZ.Z - pointElement.Z) < minDistance)
                             {
                                 intersectionPoint = pointZ;
-                                maxHeight = Math.Abs(pointZ.Z - pointElement.Z);
+                                minDistance = Math.Abs(pointZ.Z - pointElement.Z);
                             }
                         }
                     }
@@ -221,10 +220,9 @@ namespace ALBETRA
 
                     FamilyInstance thisInstance = doc.GetElement(elementId) as FamilyInstance;
                     LocationPoint thisLocation = (thisInstance.Location as LocationPoint);
-                    XYZ positioncorrect = correctedCenter;
                     // The location point is set directly to the new position, in a single
                     // transaction for all elements.
-                    thisLocation.Point = positioncorrect;
+                    thisLocation.Point = correctedCenter;
                 }
                 t.Commit();
             }
