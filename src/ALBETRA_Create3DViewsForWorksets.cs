@@ -43,8 +43,7 @@ namespace ALBETRA
         /// </summary>
         public List<Workset> CreateNewWorksetsList(Document doc)
         {
-            List<Workset> result = new FilteredWorksetCollector(doc).OfKind(WorksetKind.UserWorkset).ToList();
-            return result;
+            return new FilteredWorksetCollector(doc).OfKind(WorksetKind.UserWorkset).ToList();
         }
 
         /// <summary>
@@ -99,9 +98,9 @@ namespace ALBETRA
                     createdViews.Add(new3DView.Name);
                     // All user worksets are hidden first and then only the current one is shown,
                     // so each view displays exactly one workset.
-                    foreach (var worksetViewSet in activeDocWorksets)
+                    foreach (var hiddenWorkset in activeDocWorksets)
                     {
-                        new3DView.SetWorksetVisibility(worksetViewSet.Id, WorksetVisibility.Hidden);
+                        new3DView.SetWorksetVisibility(hiddenWorkset.Id, WorksetVisibility.Hidden);
                     }
                     new3DView.SetWorksetVisibility(worksetElement.Id, WorksetVisibility.Visible);
                 }

@@ -54,7 +54,7 @@ namespace mivoDor
                 .ToList();
 
             // Фильтруем фильтры по списку имен
-            List<ParameterFilterElement> filterstocreatviews = new List<ParameterFilterElement>();
+            List<ParameterFilterElement> filtersToCreateViews = new List<ParameterFilterElement>();
 
             // Only project filters whose names exactly match a list entry are kept. List names
             // missing from the project give no view, and views are made in collector order, not
@@ -63,7 +63,7 @@ namespace mivoDor
             {
                 if (filterNames.Contains(filter.Name))
                 {
-                    filterstocreatviews.Add(filter);
+                    filtersToCreateViews.Add(filter);
                 }
             }
 
@@ -74,34 +74,34 @@ namespace mivoDor
 
                 // One isometric view per matched filter. Every view uses the first
                 // three-dimensional view family type the collector returns.
-                foreach (ParameterFilterElement f in filterstocreatviews)
+                foreach (ParameterFilterElement f in filtersToCreateViews)
                 {
                     // новый вид
-                    View3D IsoView = View3D.CreateIsometric(doc, new FilteredElementCollector(doc)
+                    View3D isoView = View3D.CreateIsometric(doc, new FilteredElementCollector(doc)
                                                                             .OfClass(typeof(ViewFamilyType))
                                                                             .Cast<ViewFamilyType>()
                                                                             .FirstOrDefault(x => x.ViewFamily == ViewFamily.ThreeDimensional).Id);
 
                     // переименование
-                    if (!(IsoView is null))
+                    if (!(isoView is null))
                     {
                         // View names must be unique. An existing view with this name makes the
                         // assignment throw, which abandons the transaction and every view made so
                         // far.
-                        IsoView.Name = f.Name;
+                        isoView.Name = f.Name;
 
                         // разделение контекста
-                        foreach (ParameterFilterElement fltr in filterstocreatviews)
+                        foreach (ParameterFilterElement listedFilter in filtersToCreateViews)
                         {
                             // Every matched filter is added hidden, so elements passing any other
                             // phase filter stay out of this view.
-                            IsoView.AddFilter(fltr.Id);
-                            IsoView.SetFilterVisibility(fltr.Id, false);
+                            isoView.AddFilter(listedFilter.Id);
+                            isoView.SetFilterVisibility(listedFilter.Id, false);
                         }
                         // This must come after the loop above, which also hid this view's own
                         // filter. Re-showing it leaves only its phase visible among the listed
                         // filters.
-                        IsoView.SetFilterVisibility(f.Id, true);
+                        isoView.SetFilterVisibility(f.Id, true);
                     }
                 }
 
