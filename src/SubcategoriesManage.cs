@@ -31,7 +31,7 @@ namespace ALBETRA
             foreach (Category category in doc.Settings.Categories)
             {
                 // Ignorar la categoría excluida
-                if (category.Id.IntegerValue == -2000051)
+                if (category.Id.IntegerValue == (int)BuiltInCategory.OST_Lines)
                 {
                     continue;
                 }
@@ -63,7 +63,7 @@ namespace ALBETRA
 
             // Construir un mensaje con el resultado final
             string userCategoriesMessage = "";
-            string userCategoriesMessage2 = "Subcategorias de usuario:\n";
+            string userCategoriesHeader = "Subcategorias de usuario:\n";
 
             foreach (var entry in userCategoriesDict)
             {
@@ -77,10 +77,10 @@ namespace ALBETRA
 
             // Shows the found subcategories grouped by parent category before any family is opened
             // or anything is deleted.
-            TaskDialog.Show("Success", "Fi " + userCategoriesMessage2 + "\n" + userCategoriesMessage);
+            TaskDialog.Show("Success", "Fi " + userCategoriesHeader + "\n" + userCategoriesMessage);
 
             // Crear un nuevo diccionario con los nombres de las subcategorías
-            Dictionary<Category, List<string>> userCategoriesDict2 = new Dictionary<Category, List<string>>();
+            Dictionary<Category, List<string>> userSubCategoryNamesDict = new Dictionary<Category, List<string>>();
 
             // Poblar el nuevo diccionario con las subcategorías
             foreach (var entry in userCategoriesDict)
@@ -98,11 +98,11 @@ namespace ALBETRA
                 }
 
                 // Agregar la categoría y sus subcategorías al nuevo diccionario
-                userCategoriesDict2.Add(userCategory, subCatNames);
+                userSubCategoryNamesDict.Add(userCategory, subCatNames);
             }
 
             // Ordenar las listas de subcategorías en el nuevo diccionario
-            foreach (var subCatNames in userCategoriesDict2.Values)
+            foreach (var subCatNames in userSubCategoryNamesDict.Values)
             {
                 // Sorting only affects the order of names in the lists; removal below matches by
                 // name, not by position.
@@ -111,18 +111,10 @@ namespace ALBETRA
 
 
             // Parte del código donde se buscan familias
-            Dictionary<Category, List<string>> categorySubCategoriesDict = new Dictionary<Category, List<string>>(); // Diccionario para guardar las subcategorías por categoría de usuario
-
-            // Crear un diccionario para guardar las categorías de las familias y sus subcategorías
-            Dictionary<Family, List<Category>> familyCategoriesDict = new Dictionary<Family, List<Category>>();
+            Dictionary<Category, List<string>> usedSubCategoriesDict = new Dictionary<Category, List<string>>(); // Diccionario para guardar las subcategorías por categoría de usuario
 
              // Crear una lista para almacenar líneas de texto
             List<string> linesFamilies = new List<string>();
-            // These two collections and userCategories are filled nowhere in this method.
-            List<string> linesFamiliescountTrue = new List<string>();
-
-            TaskDialog dialog_count_Categories = new TaskDialog("Processing Categories");
-            List<Category> userCategories = new List<Category>();
 
 
             // Ruta completa del archivo
@@ -136,7 +128,7 @@ namespace ALBETRA
                 Category userCategory = entry.Key;
 
                 // Ignorar la categoría excluida
-                if (userCategory.Id.IntegerValue == -2000051)
+                if (userCategory.Id.IntegerValue == (int)BuiltInCategory.OST_Lines)
                 {
                     continue;
                 }
@@ -164,7 +156,7 @@ namespace ALBETRA
                         // user subcategory of its category counts as used by it and none is deleted.
                         if (family.IsInPlace || !family.IsEditable)
                         {
-                            familySubCategories.AddRange(userCategoriesDict2[userCategory]);
+                            familySubCategories.AddRange(userSubCategoryNamesDict[userCategory]);
                         }
                         else
                         {
@@ -196,17 +188,17 @@ namespace ALBETRA
                             if (familySubCategories.Count > 0)
                             {
                                 // Si la categoría ya existe en el diccionario, añadir las subcategorías
-                                if (categorySubCategoriesDict.ContainsKey(userCategory))
+                                if (usedSubCategoriesDict.ContainsKey(userCategory))
                                 {
                                     // Names from several families are appended as-is, so the list
                                     // can hold duplicates; that only affects the report, not the
                                     // removal.
-                                    categorySubCategoriesDict[userCategory].AddRange(familySubCategories);
+                                    usedSubCategoriesDict[userCategory].AddRange(familySubCategories);
                                 }
                                 else
                                 {
                                     // Si no existe, crear una nueva entrada en el diccionario
-                                    categorySubCategoriesDict.Add(userCategory, familySubCategories);
+                                    usedSubCategoriesDict.Add(userCategory, familySubCategories);
                                 }
 
                                 // Dictionary.Add throws if two families in one category share a
@@ -217,14 +209,14 @@ namespace ALBETRA
                 }
 
 
-                foreach (KeyValuePair<string, List<string>> entry1 in allfamilies)
+                foreach (KeyValuePair<string, List<string>> familyEntry in allfamilies)
                 {
 
                     linesFamilies.Add("\nfamilia:   ");
-                    linesFamilies.Add(entry1.Key);
+                    linesFamilies.Add(familyEntry.Key);
 
                     linesFamilies.Add("Subcategories:\n");
-                    linesFamilies.AddRange(entry1.Value);
+                    linesFamilies.AddRange(familyEntry.Value);
                 }
 
                 // Añadir una nueva línea vacía después de cada categoría
@@ -232,7 +224,7 @@ namespace ALBETRA
             }
 
             // Ordenar las listas de subcategorías
-            foreach (List<string> subCategories in categorySubCategoriesDict.Values)
+            foreach (List<string> subCategories in usedSubCategoriesDict.Values)
             {
                 subCategories.Sort();
             }
@@ -259,67 +251,16 @@ namespace ALBETRA
 
 
             // Ruta completa del archivo
-            string filePath = @"F:\families2.txt";
-
-            // Configura el writer de texto
-            try
-            {
-                using (StreamWriter writer = new StreamWriter(filePath))
-                {
-                    // Only categories with at least one user subcategory found inside a family are
-                    // written here.
-                    foreach (var entry in categorySubCategoriesDict)
-                    {
-                        Category category = entry.Key;
-                        List<string> subCategories = entry.Value;
-
-                        // Escribir la categoría en el archivo
-                        writer.WriteLine("Category: " + category.Name);
-
-                        // Escribir las subcategorías
-                        foreach (var subCategory in subCategories)
-                        {
-                            writer.WriteLine(subCategory);
-                        }
-
-                        writer.WriteLine(); // Añadir una nueva línea para separar categorías
-                    }
-                }
-            }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
-            {
-                TaskDialog.Show("Error", "File not saved to " + filePath + ": " + ex.Message);
-            }
-
-
-
-
-
-            // Crear un nuevo diccionario a partir de las subcategorías de usuario
-            Dictionary<Category, List<string>> newCategorySubCategoriesDict = new Dictionary<Category, List<string>>(userCategoriesDict2);
-
-            // Iterar sobre las claves del diccionario
-            foreach (var key in newCategorySubCategoriesDict.Keys)
-            {
-                if (categorySubCategoriesDict.ContainsKey(key))
-                {
-                    // Whatever survives this step is a name no family in the same category uses;
-                    // a category with no matching family keeps every name and all get deleted.
-                    newCategorySubCategoriesDict[key].RemoveAll(item => categorySubCategoriesDict[key].Contains(item));
-                }
-            }
-
-
-            // Ruta completa del archivo
-            string filePath2 = @"F:\families3.txt";
-
+            string filePath2 = @"F:\families2.txt";
 
             // Configura el writer de texto
             try
             {
                 using (StreamWriter writer = new StreamWriter(filePath2))
                 {
-                    foreach (var entry in newCategorySubCategoriesDict)
+                    // Only categories with at least one user subcategory found inside a family are
+                    // written here.
+                    foreach (var entry in usedSubCategoriesDict)
                     {
                         Category category = entry.Key;
                         List<string> subCategories = entry.Value;
@@ -345,6 +286,57 @@ namespace ALBETRA
 
 
 
+
+            // Crear un nuevo diccionario a partir de las subcategorías de usuario
+            Dictionary<Category, List<string>> unusedSubCategoriesDict = new Dictionary<Category, List<string>>(userSubCategoryNamesDict);
+
+            // Iterar sobre las claves del diccionario
+            foreach (var key in unusedSubCategoriesDict.Keys)
+            {
+                if (usedSubCategoriesDict.ContainsKey(key))
+                {
+                    // Whatever survives this step is a name no family in the same category uses;
+                    // a category with no matching family keeps every name and all get deleted.
+                    unusedSubCategoriesDict[key].RemoveAll(item => usedSubCategoriesDict[key].Contains(item));
+                }
+            }
+
+
+            // Ruta completa del archivo
+            string filePath3 = @"F:\families3.txt";
+
+
+            // Configura el writer de texto
+            try
+            {
+                using (StreamWriter writer = new StreamWriter(filePath3))
+                {
+                    foreach (var entry in unusedSubCategoriesDict)
+                    {
+                        Category category = entry.Key;
+                        List<string> subCategories = entry.Value;
+
+                        // Escribir la categoría en el archivo
+                        writer.WriteLine("Category: " + category.Name);
+
+                        // Escribir las subcategorías
+                        foreach (var subCategory in subCategories)
+                        {
+                            writer.WriteLine(subCategory);
+                        }
+
+                        writer.WriteLine(); // Añadir una nueva línea para separar categorías
+                    }
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                TaskDialog.Show("Error", "File not saved to " + filePath3 + ": " + ex.Message);
+            }
+
+
+
+
             // Iniciar una transacción para modificar el documento
             using (Transaction trans = new Transaction(doc))
             {
@@ -352,7 +344,7 @@ namespace ALBETRA
 
                 // All deletions share one transaction, so any failing Delete aborts the whole
                 // commit.
-                foreach (var entry in newCategorySubCategoriesDict)
+                foreach (var entry in unusedSubCategoriesDict)
                 {
                     Category category = entry.Key;
                     List<string> subCategoryNames = entry.Value;
