@@ -26,23 +26,23 @@ namespace ALBETRA
             UIDocument uiDoc = uiApp.ActiveUIDocument;
             Document doc = uiDoc.Document;
 
-            IlluminationandDrawInsertMainWindow ila = new IlluminationandDrawInsertMainWindow(uiDoc);
+            IlluminationandDrawInsertMainWindow mainWindow = new IlluminationandDrawInsertMainWindow(uiDoc);
             // ShowDialog is modal, so the fields read below hold whatever the dialog left when the
             // user closed it.
-            ila.ShowDialog();
+            mainWindow.ShowDialog();
 
-            List<Element> listPCI_Elements_BIE = ila.listPCI_Elements_BIE;
-            List<Element> listPCI_Elements_Avisador = ila.listPCI_Elements_Avisador;
-            List<Element> listPCI_Elements_Pulsador = ila.listPCI_Elements_Pulsador;
-            List<Element> listPCI_Elements_ExtintorCO2 = ila.listPCI_Elements_ExtintorCO2;
-            List<Element> listPCI_Elements_ExtintorPolvo = ila.listPCI_Elements_ExtintorPolvo;
-            Autodesk.Revit.DB.Parameter filterparametrElementPCI = ila.filterparametrElementPCI;
-            string filterParametrElementPCIValue = ila.filterParametrElementPCIValue;
-            bool banderola = ila.banderola;
-            double alturaCartel = ila.alturaCartel;
-            double radioAgrupacion = ila.radioAgrupacion;
-            double alturaPiso = ila.alturaPiso;
-            FamilySymbol selectedCartelFamily = ila.selectedCartelFamily;
+            List<Element> listPCI_Elements_BIE = mainWindow.listPCI_Elements_BIE;
+            List<Element> listPCI_Elements_Avisador = mainWindow.listPCI_Elements_Avisador;
+            List<Element> listPCI_Elements_Pulsador = mainWindow.listPCI_Elements_Pulsador;
+            List<Element> listPCI_Elements_ExtintorCO2 = mainWindow.listPCI_Elements_ExtintorCO2;
+            List<Element> listPCI_Elements_ExtintorPolvo = mainWindow.listPCI_Elements_ExtintorPolvo;
+            Autodesk.Revit.DB.Parameter filterparametrElementPCI = mainWindow.filterparametrElementPCI;
+            string filterParametrElementPCIValue = mainWindow.filterParametrElementPCIValue;
+            bool banderola = mainWindow.banderola;
+            double alturaCartel = mainWindow.alturaCartel;
+            double radioAgrupacion = mainWindow.radioAgrupacion;
+            double alturaPiso = mainWindow.alturaPiso;
+            FamilySymbol selectedCartelFamily = mainWindow.selectedCartelFamily;
 
             // The order of these five lists fixes the meaning of each slot in a group's type
             // counts. Slot 0 is BIE through slot 4 ExtintorPolvo, and it must match parameter
@@ -73,9 +73,9 @@ namespace ALBETRA
             // own height.
             Dictionary<XYZ, List<int>> GroupsCentersWithTypesHeightCorrect = CorrectHeightOfThePoint(floorElements, GroupsCentersWithTypes, alturaCartel);
             
-            Dictionary<Element, Transform> allColumn = FindAllColumnIncludingNested(doc);
+            Dictionary<Element, Transform> allColumns = FindAllColumnIncludingNested(doc);
             Dictionary<Element, Transform> allWalls = FindAllWallsIncludingNested(doc);
-            Dictionary<Face, XYZ> columnFacesWithCenters = GetColumnFacesWithCenters(allColumn);
+            Dictionary<Face, XYZ> columnFacesWithCenters = GetColumnFacesWithCenters(allColumns);
             List<Face> allWallsFaces = GetAllWallfaces(allWalls);
             // newCenterAndLineVector is keyed by the same XYZ objects as the returned dictionary,
             // so PlaceFamilySymbols can look up each group's probe line by its center.
@@ -140,18 +140,18 @@ namespace ALBETRA
 
             // The seed of each group is the first element, in dictionary order, that no earlier
             // group has taken. The result therefore depends on enumeration order.
-            foreach (KeyValuePair<Element, XYZ> outerLoop in centersOfElements)
+            foreach (KeyValuePair<Element, XYZ> seed in centersOfElements)
             {
-                Element currentOutKeyElement = outerLoop.Key;
-                XYZ currentOutValueElement = outerLoop.Value;
+                Element seedElement = seed.Key;
+                XYZ seedCenter = seed.Value;
                 // Elements already absorbed by an earlier group never start a group of their own.
-                if (listAddedElements.Contains(currentOutKeyElement))
+                if (listAddedElements.Contains(seedElement))
                 {
                     continue;
                 }
-                listAddedElements.Add(currentOutKeyElement);
+                listAddedElements.Add(seedElement);
 
-                List<Element> currentAssembleElementsList = new List<Element> { currentOutKeyElement };
+                List<Element> groupElements = new List<Element> { seedElement };
                 // One counter per list in allLists_ElementsPCI, in the same order. Every counter
                 // starts at zero.
                 List<int> currentTypes = new List<int> { 0, 0, 0, 0, 0 };
@@ -159,18 +159,18 @@ namespace ALBETRA
                 {                 
                     // The break counts an element only in the first list that contains it, even
                     // when it appears in several lists.
-                    if (allLists_ElementsPCI[type].Contains(currentOutKeyElement))
+                    if (allLists_ElementsPCI[type].Contains(seedElement))
                     {
                         currentTypes[type]++;
                         break;
                     }                    
                 }
                 XYZ currentGroupCenter = new XYZ();
-                foreach (KeyValuePair<Element, XYZ> innerLoop in centersOfElements)
+                foreach (KeyValuePair<Element, XYZ> candidate in centersOfElements)
                 {
-                    Element currentInKeyElement = innerLoop.Key;
-                    XYZ currentInValueElement = innerLoop.Value;
-                    if (listAddedElements.Contains(currentInKeyElement))
+                    Element candidateElement = candidate.Key;
+                    XYZ candidateCenter = candidate.Value;
+                    if (listAddedElements.Contains(candidateElement))
                     {
                         continue;
                     }
@@ -178,13 +178,13 @@ namespace ALBETRA
                     // seed, and Z is within the floor height. Members are compared with the seed,
                     // not with the growing group center, so two members can be up to twice the
                     // radius apart.
-                    if ((Math.Abs(currentInValueElement.X - currentOutValueElement.X) <= Grouping_Radius_feet) && (Math.Abs(currentInValueElement.Y - currentOutValueElement.Y) <= Grouping_Radius_feet) && (Math.Abs(currentInValueElement.Z - currentOutValueElement.Z) <= Floor_Height_feet))
+                    if ((Math.Abs(candidateCenter.X - seedCenter.X) <= Grouping_Radius_feet) && (Math.Abs(candidateCenter.Y - seedCenter.Y) <= Grouping_Radius_feet) && (Math.Abs(candidateCenter.Z - seedCenter.Z) <= Floor_Height_feet))
                     {
-                        listAddedElements.Add(currentInKeyElement);
-                        currentAssembleElementsList.Add(currentInKeyElement);
+                        listAddedElements.Add(candidateElement);
+                        groupElements.Add(candidateElement);
                         for (int type = 0; type < allLists_ElementsPCI.Count; type++)
                         {
-                            if (allLists_ElementsPCI[type].Contains(currentInKeyElement))
+                            if (allLists_ElementsPCI[type].Contains(candidateElement))
                             {
                                 currentTypes[type]++;
                                 break;
@@ -193,13 +193,13 @@ namespace ALBETRA
                     }
                 }
                 // A lone element keeps its own location as the center, which avoids averaging.
-                if (currentAssembleElementsList.Count == 1 )
+                if (groupElements.Count == 1 )
                 {
-                    currentGroupCenter = currentOutValueElement;
+                    currentGroupCenter = seedCenter;
                 }
                 else
                 {
-                   currentGroupCenter = FindGroupCenter(currentAssembleElementsList, centersOfElements);
+                   currentGroupCenter = FindGroupCenter(groupElements, centersOfElements);
                 }
                 // Each group gets a new XYZ key, so distinct groups give distinct entries even
                 // when their centers coincide in value.
@@ -221,7 +221,6 @@ namespace ALBETRA
                 foreach (Element element in listPCI_Elements )
                 {
                     XYZ elementCenter = null;
-                    GeometryElement geometryElement = element.get_Geometry(new Options());
                     LocationPoint locationPoint = element.Location as LocationPoint;
                     if (locationPoint != null)
                     {
@@ -270,7 +269,6 @@ namespace ALBETRA
         /// </summary>
         private Dictionary<Element, Transform> FindFloorElementsIncludingNested(Document doc)
         {
-            List<Element> floorElemnts = new List<Element>();
             Dictionary<Element, Transform> floorElementsTransform = new Dictionary<Element, Transform>();
             FilteredElementCollector projectCollector = new FilteredElementCollector(doc);
             FilteredElementCollector floorCollector = projectCollector.OfClass(typeof(Floor));
@@ -281,8 +279,7 @@ namespace ALBETRA
             {
                 // Host floors are already in host coordinates, the probes' own, so they take the
                 // identity transform.
-                Transform transform = Transform.Identity;
-                floorElementsTransform[floorElement] = transform;
+                floorElementsTransform[floorElement] = Transform.Identity;
             }
             linkedModelsIds = new FilteredElementCollector(doc).OfClass(typeof(RevitLinkInstance)).ToElementIds();
 
@@ -326,7 +323,7 @@ namespace ALBETRA
                 // The probe runs from 12 ft below the center to 6 ft above it, so only floors in
                 // that 18 ft band can move the point.
                 Line testUpLine = Line.CreateBound(new XYZ(currentKeyXYZ.X, currentKeyXYZ.Y, currentKeyXYZ.Z - 12), new XYZ(currentKeyXYZ.X, currentKeyXYZ.Y, currentKeyXYZ.Z + 6));
-                List<XYZ> listOfIntersectins = new List<XYZ>();
+                List<XYZ> listOfIntersections = new List<XYZ>();
                 XYZ higherIntersection = null;
                 foreach (KeyValuePair<Element, Transform> floor in floorElementsTransform)
                 {
@@ -355,7 +352,7 @@ namespace ALBETRA
                                     {
                                         foreach (IntersectionResult intersection in intersections)
                                         {
-                                            listOfIntersectins.Add(intersection.XYZPoint);
+                                            listOfIntersections.Add(intersection.XYZPoint);
                                             // Only the first intersection of each face is
                                             // recorded.
                                             break;
@@ -367,10 +364,10 @@ namespace ALBETRA
                     }
                 }
                 // Among all recorded hits, the one with the greatest Z wins.
-                if (listOfIntersectins.Count > 0)
+                if (listOfIntersections.Count > 0)
                 {
-                    higherIntersection = listOfIntersectins[0];
-                    foreach (XYZ point in listOfIntersectins)
+                    higherIntersection = listOfIntersections[0];
+                    foreach (XYZ point in listOfIntersections)
                     {
                         if (point.Z > higherIntersection.Z)
                         {
@@ -379,7 +376,7 @@ namespace ALBETRA
                     }
                 }
                 // With no hit the sign height is added to the point's own height.
-                if (listOfIntersectins.Count == 0)
+                if (listOfIntersections.Count == 0)
                 {
                     higherIntersection = currentKeyXYZ;
                 }
@@ -399,7 +396,7 @@ namespace ALBETRA
         private Dictionary<Element, Transform> FindAllColumnIncludingNested(Document doc)
         {
             List<Element> columnElements =new List<Element>();
-            Dictionary<Element, Transform> allColumn = new Dictionary<Element, Transform>();
+            Dictionary<Element, Transform> allColumns = new Dictionary<Element, Transform>();
 
             FilteredElementCollector projectColumnCollector = new FilteredElementCollector(doc);
             projectColumnCollector.OfClass(typeof(FamilyInstance))
@@ -419,8 +416,7 @@ namespace ALBETRA
             {
                 // Host elements are already in host coordinates and take the identity transform.
                 // Linked ones take the link instance transform below.
-                Transform transform = Transform.Identity;
-                allColumn [column] = transform;
+                allColumns[column] = Transform.Identity;
             }
             ICollection<ElementId> linkedModelsIds;
             linkedModelsIds = new FilteredElementCollector(doc).OfClass(typeof(RevitLinkInstance)).ToElementIds();
@@ -454,10 +450,10 @@ namespace ALBETRA
 
                 foreach (Element column in linkedElements)
                 {
-                    allColumn[column] = linkedModelTransform;
+                    allColumns[column] = linkedModelTransform;
                 }
             }
-            return allColumn;
+            return allColumns;
         }
         /// <summary>
         /// True when the face normal's Z component is within 0.001 of 1 or -1. Non-planar faces always return false.
@@ -489,8 +485,7 @@ namespace ALBETRA
 
             foreach (Element wall in wallElements)
             {
-                Transform transform = Transform.Identity;
-                allWalls[wall] = transform;
+                allWalls[wall] = Transform.Identity;
             }
             ICollection<ElementId> linkedModelsIds;
             linkedModelsIds = new FilteredElementCollector(doc).OfClass(typeof(RevitLinkInstance)).ToElementIds();
@@ -541,20 +536,20 @@ namespace ALBETRA
 
                 foreach (KeyValuePair<XYZ, List<int>> kvp in GroupsCentersWithTypesHeightCorrect)
                 {
-                    XYZ currentGoupCenter = kvp.Key;
+                    XYZ currentGroupCenter = kvp.Key;
                     List<int> currentGroupTypes = kvp.Value;
                         // Every key here comes from the same pass that filled
                         // newCenterAndLineVector, so the lookup finds an entry.
-                        Line currentLine = newCenterAndLineVector[currentGoupCenter];
+                        Line currentLine = newCenterAndLineVector[currentGroupCenter];
 
                     // Direction angle minus 90 degrees. A probe toward +X (0 rad) rotates the sign
                     // by −π/2, and a probe toward +Y (π/2) leaves it at 0.
                     double angleRadians = Math.Atan2(currentLine.Direction.Y, currentLine.Direction.X)-(Math.PI/2);
-                    XYZ newPoint = new XYZ(currentGoupCenter.X, currentGoupCenter.Y, currentGoupCenter.Z + 10);
+                    XYZ newPoint = new XYZ(currentGroupCenter.X, currentGroupCenter.Y, currentGroupCenter.Z + 10);
                     // The rotation axis is vertical through the insertion point, so the sign turns
                     // in plan without moving.
-                    Line familyAxislineToRotate = Line.CreateBound(currentGoupCenter, newPoint);
-                    FamilyInstance newFamilyInstance = doc.Create.NewFamilyInstance(currentGoupCenter, familySymbol, StructuralType.NonStructural);
+                    Line familyAxislineToRotate = Line.CreateBound(currentGroupCenter, newPoint);
+                    FamilyInstance newFamilyInstance = doc.Create.NewFamilyInstance(currentGroupCenter, familySymbol, StructuralType.NonStructural);
                     ElementTransformUtils.RotateElement(doc, newFamilyInstance.Id, familyAxislineToRotate, angleRadians);
 
 
@@ -571,17 +566,17 @@ namespace ALBETRA
                     };
 
                     ParameterSet parameters = newFamilyInstance.Parameters;
-                    List<int> newgroupType = new List<int>();
+                    List<int> renumberedTypes = new List<int>();
                     // Counters equal to 1 are renumbered 1, 2, 3 in slot order, and other values
                     // are kept. Example: [1,0,1,2,1] becomes [1,0,2,2,3].
-                    int typee = 1;
+                    int order = 1;
                     foreach (int type in currentGroupTypes)
                     {
                         if(type==1)
-                        { newgroupType.Add(typee); typee++; }
-                        else  newgroupType.Add(type);
+                        { renumberedTypes.Add(order); order++; }
+                        else  renumberedTypes.Add(type);
                     }
-                    currentGroupTypes = newgroupType;
+                    currentGroupTypes = renumberedTypes;
 
                     List<Autodesk.Revit.DB.Parameter> filteredParameterList = new List<Autodesk.Revit.DB.Parameter>();
 
@@ -646,8 +641,8 @@ namespace ALBETRA
         /// </summary>
         private XYZ GetFaceCenter(Face oneFace)
         {
-            List<double> allUpsX = new List<double>();
-            List<double> allUpsY = new List<double>();
+            List<double> allU = new List<double>();
+            List<double> allV = new List<double>();
             EdgeArrayArray edges = oneFace.EdgeLoops;
 
             foreach (EdgeArray edgeArray in edges)
@@ -659,17 +654,17 @@ namespace ALBETRA
                     XYZ point = edge.Evaluate(0);
                     IntersectionResult projectionResult = oneFace.Project(point);
                     UV uvPoint = projectionResult.UVPoint;
-                    allUpsX.Add(uvPoint.U);
-                    allUpsY.Add(uvPoint.V);
+                    allU.Add(uvPoint.U);
+                    allV.Add(uvPoint.V);
                 }
             }
 
-            double startX = allUpsX.Max();
-            double endx = allUpsX.Min();
-            double startY = allUpsY.Min();
-            double endY = allUpsY.Max();
-            double centerU = (endx + startX) / 2;
-            double centerV = (endY + startY) / 2;
+            double maxU = allU.Max();
+            double minU = allU.Min();
+            double minV = allV.Min();
+            double maxV = allV.Max();
+            double centerU = (minU + maxU) / 2;
+            double centerV = (maxV + minV) / 2;
             UV centerUV = new UV(centerU, centerV);
             XYZ faceCenter = oneFace.Evaluate(centerUV);
 
@@ -753,12 +748,12 @@ namespace ALBETRA
                                 Solid transformedSolid = SolidUtils.CreateTransformed(solid, currentTransform);
                                 foreach (Face face in transformedSolid.Faces)
                                 {
-                                    XYZ centerFace = GetFaceNormal(face);
+                                    XYZ faceNormal = GetFaceNormal(face);
                                     double wallVerticalityAngle=85;
 
                                     // cos(85°) is about 0.087. A face passes when its normal's Z
                                     // is at least that far from zero.
-                                    if (Math.Abs(centerFace.Z) >= Math.Cos(wallVerticalityAngle * Math.PI / 180))
+                                    if (Math.Abs(faceNormal.Z) >= Math.Cos(wallVerticalityAngle * Math.PI / 180))
                                     {
                                         // Aceptar esta cara como una cara de pared
                                         allWallFace.Add(face);
@@ -778,7 +773,7 @@ namespace ALBETRA
         /// </summary>
         private XYZ GetFaceNormal(Face face)
         {
-            XYZ Normal = XYZ.Zero;
+            XYZ normal = XYZ.Zero;
             EdgeArrayArray edges = face.EdgeLoops;
             foreach (EdgeArray edgeArray in edges)
             {
@@ -786,11 +781,11 @@ namespace ALBETRA
                 {
                     XYZ start = edge.AsCurve().GetEndPoint(0);
                     XYZ end = edge.AsCurve().GetEndPoint(1);
-                    Normal += (end - start).CrossProduct(XYZ.BasisZ);
+                    normal += (end - start).CrossProduct(XYZ.BasisZ);
                 }
             }
-            Normal = Normal.Normalize();
-            return Normal;
+            normal = normal.Normalize();
+            return normal;
         }
         /// <summary>
         /// Moves each group center to the nearest wall or column hit along four horizontal probes.
@@ -932,16 +927,16 @@ namespace ALBETRA
                 // Removes the "no hit" entries, which equal the center. If every entry is removed,
                 // the next call returns the center unchanged.
                 finalPoints.RemoveAll(point => point.IsAlmostEqualTo(currentGroupCenter));              
-                XYZ newClosestpoint = FindClosestPoint(currentGroupCenter, finalPoints);
+                XYZ newClosestPoint = FindClosestPoint(currentGroupCenter, finalPoints);
                 // This gives the probe the chosen point lies on within 0.01 ft, or null when no
                 // probe does.
-                Line closestLine = FindLineContainingPoint(testLineRight, testLineLeft, testLineFront, testLineBack, newClosestpoint);
+                Line closestLine = FindLineContainingPoint(testLineRight, testLineLeft, testLineFront, testLineBack, newClosestPoint);
 
                 
                 // A column hit is replaced by the center of the nearest column face at the same
                 // height, so the sign sits centred on that face rather than at the probe's contact
                 // point.
-                if (newClosestpoint != currentGroupCenter && (newClosestpoint == columnClosestPointLeft || newClosestpoint == columnClosestPointRight || newClosestpoint == columnClosestPointUp || newClosestpoint == columnClosestPointDown))
+                if (newClosestPoint != currentGroupCenter && (newClosestPoint == columnClosestPointLeft || newClosestPoint == columnClosestPointRight || newClosestPoint == columnClosestPointUp || newClosestPoint == columnClosestPointDown))
                 {
                     Face closestFace = null;
                     double minDistance = double.MaxValue;
@@ -949,12 +944,12 @@ namespace ALBETRA
                     foreach (KeyValuePair<Face, XYZ> columnFace in columnFacesWithCenters)
                     {
                         Face face = columnFace.Key;
-                        IntersectionResult result = face.Project(newClosestpoint);
+                        IntersectionResult result = face.Project(newClosestPoint);
 
                         if (result != null && result.XYZPoint != null)
                         {
                             XYZ projection = result.XYZPoint;
-                            double distance = projection.DistanceTo(newClosestpoint);
+                            double distance = projection.DistanceTo(newClosestPoint);
 
                             if (distance < minDistance)
                             {
@@ -968,14 +963,14 @@ namespace ALBETRA
                         XYZ centerFace = columnFacesWithCenters[closestFace];
                         // Only X and Y come from the face center. Z stays at the corrected floor
                         // height.
-                        newClosestpoint = new XYZ(centerFace.X , centerFace.Y, newClosestpoint.Z);
+                        newClosestPoint = new XYZ(centerFace.X , centerFace.Y, newClosestPoint.Z);
                     }
 
                 }
                 // Groups that end on the same XYZ object overwrite each other here. Distinct
                 // objects with equal values stay separate.
-                newGroupsCentersWithTypesHeightCorrect[newClosestpoint] = groupCenters.Value;
-                newCenterAndLineVector[newClosestpoint] = closestLine;
+                newGroupsCentersWithTypesHeightCorrect[newClosestPoint] = groupCenters.Value;
+                newCenterAndLineVector[newClosestPoint] = closestLine;
 
             }
             return newGroupsCentersWithTypesHeightCorrect;
@@ -987,7 +982,7 @@ namespace ALBETRA
         private XYZ FindClosestPoint(XYZ targetPoint, List<XYZ> points)
         {
             // A null target is rejected before any distance is computed.
-            if ((targetPoint == null))
+            if (targetPoint == null)
             {
                 throw new ArgumentException("Invalid input arguments. Error en function CorrectHorizontalPosOfThePoint. \n while changing the horizontal position of the point");
             }
