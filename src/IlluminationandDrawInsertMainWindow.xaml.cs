@@ -83,7 +83,7 @@ namespace ALBETRA
             ComboBox_CartelCategory.ItemsSource = FilterCategoriesSelection(doc);
             ComboBox_CartelCategory.DisplayMemberPath = "Name";
 
-            ComboBox_СartelWorkSet.ItemsSource = DocumentWorkSets(doc);
+            ComboBox_CartelWorkSet.ItemsSource = DocumentWorkSets(doc);
 
             // Parameters are offered from all allowed categories together, so the value list below
             // spans every device category.
@@ -202,7 +202,7 @@ namespace ALBETRA
         private void Combobox_SubproyectoCartel_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             // The stored workset becomes null when the selection is cleared.
-            selectedCartelWorkset = ComboBox_СartelWorkSet.SelectedItem as Workset;
+            selectedCartelWorkset = ComboBox_CartelWorkSet.SelectedItem as Workset;
         }
 
         private void ComboBox_PCIElementParameter_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
@@ -454,7 +454,6 @@ namespace ALBETRA
             listPCI_Elements_BIE.Clear();
             listPCI_Elements_Pulsador.Clear();
             listPCI_Elements_Avisador.Clear();
-            List<ElementPCIforDataGrid> dataFromExtintorPolvo = (DataGridExtintorPolvo.Items.Cast<ElementPCIforDataGrid>()).ToList();
             // The ticked rows are read from all the rows of the grid's category, those hidden by
             // the text filter too.
             List<ElementPCIforDataGrid> selectedExtintorPolvo = (rowsExtintorPolvo.Where(item => item.IsChecked)).ToList();
@@ -590,9 +589,7 @@ namespace ALBETRA
         {
             // Only user worksets are listed, which excludes view, family and standard worksets.
             // The result is empty in a document without worksharing.
-            var worksets = new FilteredWorksetCollector(doc).OfKind(WorksetKind.UserWorkset);
-            List<Workset> worksetList = worksets.ToList();
-            return worksetList;
+            return new FilteredWorksetCollector(doc).OfKind(WorksetKind.UserWorkset).ToList();
         }
 
         private List<Category> FilterCategoriesSelection(Document doc)
@@ -667,24 +664,20 @@ namespace ALBETRA
 
         private List<ElementPCIforDataGrid> LookForFamilyTypeUsingCategory(Document doc) 
         {
-            List<ElementPCIforDataGrid> ListFilteredFamilyInstances = new List<ElementPCIforDataGrid>();
             FilteredElementCollector collectorFamilyTypes = new FilteredElementCollector(doc);
             // The category must already be chosen before this runs. The caller only invokes it
             // after a non-null selection.
             collectorFamilyTypes.OfCategory((BuiltInCategory)selectedCartelCategory.Id.IntegerValue).WhereElementIsElementType();
-            List<Element> allInstancesFromtype = collectorFamilyTypes.ToList();
+            List<Element> allFamilyTypes = collectorFamilyTypes.ToList();
 
             // The display text is "family name - type name". For example, a type "A" of family "F"
             // shows as "F - A". The IsChecked state starts false because the objects are created
             // fresh on every call.
-            List<ElementPCIforDataGrid> ListFilteredFamilyTypes = allInstancesFromtype.Select(f => new ElementPCIforDataGrid()
+            return allFamilyTypes.Select(f => new ElementPCIforDataGrid()
             {
                 FamilyTypeId = f.Id,
                 nameCombined = f.get_Parameter(BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM).AsString() + " - " + f.Name
             }).ToList();
-
-            ListFilteredFamilyInstances = ListFilteredFamilyTypes;
-            return ListFilteredFamilyInstances;
         }
 
         private List<string> LookForAllParametersValue(Document doc, Parameter parameter, List<Category> listCategories)
@@ -728,24 +721,20 @@ namespace ALBETRA
 
         private List<ElementPCIforDataGrid> LookForFamilyTypeElementPCIUsingCategory(Document doc, Category category)
         {
-            List<ElementPCIforDataGrid> ListFilteredFamilyInstances = new List<ElementPCIforDataGrid>();
             FilteredElementCollector collectorFamilyTypes = new FilteredElementCollector(doc);
             // WhereElementIsElementType returns family types, not placed instances, so each grid
             // row stands for a type whose instances are gathered later on export.
             collectorFamilyTypes.OfCategory((BuiltInCategory)category.Id.IntegerValue).WhereElementIsElementType();
-            List<Element> allInstancesFromtype = collectorFamilyTypes.ToList();
+            List<Element> allFamilyTypes = collectorFamilyTypes.ToList();
 
             // A new list of unchecked rows is built on every call, so choosing the category again
             // drops any ticks the user had made.
-            List<ElementPCIforDataGrid> ListFilteredFamilyTypes = allInstancesFromtype.Select(f => new ElementPCIforDataGrid()
+            return allFamilyTypes.Select(f => new ElementPCIforDataGrid()
             {
                 FamilyTypeId = f.Id,
                 nameCombined = f.get_Parameter(BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM).AsString() + " - " + f.Name,
                 IsChecked = false
             }).ToList();
-
-            ListFilteredFamilyInstances = ListFilteredFamilyTypes;
-            return ListFilteredFamilyInstances;
         }
     }
 }
