@@ -49,17 +49,17 @@ public partial class ALBETRA_00_UniversalSimpleMainWindow : Window
         // Update the window content
         UpdateContent();
 
-        if (ContentControl is ALBETRA_Create3DViewsForWorksets_UserControl nameTextConnectionsControl)
+        if (ContentControl is ALBETRA_Create3DViewsForWorksets_UserControl worksetsViewsControl)
         {
-            nameTextConnectionsControl.CloseButtonClicked += UserControl_CloseButtonClicked;
+            worksetsViewsControl.CloseButtonClicked += UserControl_CloseButtonClicked;
         }
-        else if (ContentControl is ALBETRA_CeilingCenter_UserControl ceilingCenterOFFsetControl)
+        else if (ContentControl is ALBETRA_CeilingCenter_UserControl ceilingCenterControl)
         {
-            ceilingCenterOFFsetControl.CloseButtonClicked += UserControl_CloseButtonClicked;
+            ceilingCenterControl.CloseButtonClicked += UserControl_CloseButtonClicked;
         }
-        else if (ContentControl is ALBETRA_Offset_Item_toSurface_UserControl offToSurfacControl)
+        else if (ContentControl is ALBETRA_Offset_Item_toSurface_UserControl offsetToSurfaceControl)
         {
-            offToSurfacControl.CloseButtonClicked += UserControl_CloseButtonClicked;
+            offsetToSurfaceControl.CloseButtonClicked += UserControl_CloseButtonClicked;
         }
     }
     public UserControl ContentControl { get; set; }
@@ -122,7 +122,7 @@ public partial class ALBETRA_00_UniversalSimpleMainWindow : Window
         var element = sender as Visual;
         var source = PresentationSource.FromVisual(element) as HwndSource;
 
-        SendMessage(source.Handle, 274, (IntPtr)(int)ResizeDirection.BottomRight, IntPtr.Zero);
+        SendMessage(source.Handle, 274, (IntPtr)ResizeDirection.BottomRight, IntPtr.Zero);
     }
     /// <summary>
     /// Dragging the custom title bar moves the borderless window.

@@ -126,7 +126,7 @@ namespace ALBETRA
 
         private void TextboxFilter_TextChangedRight(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            string query = textbox_filter2.Text.ToLower();
+            string query = textbox_filterRight.Text.ToLower();
 
             // If the query is empty or only spaces, show all items
             if (!string.IsNullOrWhiteSpace(query))
@@ -235,9 +235,9 @@ namespace ALBETRA
             // The non-short-circuit | evaluates both counts; the result is the same as ||.
             if (selectedViews.Count == 0 | selectedFilters.Count == 0)
             {
-                ALBETRA_00_Small_Message_Window p00 = new ALBETRA_00_Small_Message_Window("Please, select at least one filter and one view");
-                p00.Show();
-                p00.Activate();
+                ALBETRA_00_Small_Message_Window smw = new ALBETRA_00_Small_Message_Window("Please, select at least one filter and one view");
+                smw.Show();
+                smw.Activate();
              }
             else
             {
@@ -294,9 +294,9 @@ namespace ALBETRA
                 }
                 // This message is shown after the commit even when every target view was skipped
                 // as not found.
-                ALBETRA_00_Small_Message_Window p00 = new ALBETRA_00_Small_Message_Window("Filters succesfully aplied");
-                p00.Show();
-                p00.Activate();
+                ALBETRA_00_Small_Message_Window smw = new ALBETRA_00_Small_Message_Window("Filters succesfully aplied");
+                smw.Show();
+                smw.Activate();
             }
         }
 

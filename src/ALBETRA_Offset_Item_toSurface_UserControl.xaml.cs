@@ -18,20 +18,20 @@ public partial class ALBETRA_Offset_Item_toSurface_UserControl : UserControl
 
         // The checkboxes act as a pair of radio buttons: checking one unchecks the other.
         // Unchecking both leaves the last mode in place, and the default is ceiling (false) to
-        // match checkBox1 starting checked.
-        checkBox1.Checked += CheckBox1_Checked;
-        checkBox2.Checked += CheckBox2_Checked;
+        // match checkBoxCeiling starting checked.
+        checkBoxCeiling.Checked += CheckBoxCeiling_Checked;
+        checkBoxFloor.Checked += CheckBoxFloor_Checked;
     }
 
-    private void CheckBox1_Checked(object sender, RoutedEventArgs e)
+    private void CheckBoxCeiling_Checked(object sender, RoutedEventArgs e)
     {
-        checkBox2.IsChecked = false;
+        checkBoxFloor.IsChecked = false;
         chosenTypeFloor = false;
     }
 
-    private void CheckBox2_Checked(object sender, RoutedEventArgs e)
+    private void CheckBoxFloor_Checked(object sender, RoutedEventArgs e)
     {
-        checkBox1.IsChecked = false;
+        checkBoxCeiling.IsChecked = false;
         chosenTypeFloor = true;
     }
 
