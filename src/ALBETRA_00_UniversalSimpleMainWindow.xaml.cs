@@ -15,7 +15,7 @@ public partial class ALBETRA_00_UniversalSimpleMainWindow : Window
     [DllImport("user32.dll", CharSet = CharSet.Auto)]
     private static extern IntPtr SendMessage(IntPtr hWnd, UInt32 msg, IntPtr wParam, IntPtr lParam);
 
-    [DllImportAttribute("user32.dll")]
+    [DllImport("user32.dll")]
     public static extern bool ReleaseCapture();
 
     /// <summary>
