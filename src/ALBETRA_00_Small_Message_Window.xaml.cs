@@ -47,10 +47,10 @@ namespace ALBETRA
         /// DataContext is set before InitializeComponent, so the read-only text box shows the
         /// message on its first layout.
         /// </summary>
-        public ALBETRA_00_Small_Message_Window(string message_text_import)
+        public ALBETRA_00_Small_Message_Window(string messageText)
         { 
             Message message = new Message();
-            message.messageText = message_text_import;
+            message.messageText = messageText;
             DataContext= message;
             InitializeComponent();
         }

@@ -73,10 +73,10 @@ namespace ALBETRA
             public bool IsChecked { get; set; }
         }
 
-        public IlluminationandDrawInsertMainWindow(UIDocument UiDoc)
+        public IlluminationandDrawInsertMainWindow(UIDocument uiDoc)
         {
             InitializeComponent();
-            doc = UiDoc.Document;
+            doc = uiDoc.Document;
 
             // Every category combo gets its own list from a separate call, so changing the
             // selection in one combo does not move the selection in another.
