@@ -198,7 +198,7 @@ namespace ALBETRA
                                 else
                                 {
                                     // Si no existe, crear una nueva entrada en el diccionario
-                                    usedSubCategoriesDict.Add(userCategory, familySubCategories);
+                                    usedSubCategoriesDict.Add(userCategory, new List<string>(familySubCategories));
                                 }
 
                                 // Dictionary.Add throws if two families in one category share a

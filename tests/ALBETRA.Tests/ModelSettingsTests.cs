@@ -38,13 +38,21 @@ namespace ALBETRA.Tests
             Document lampDoc = new Document();
             lampDoc.Settings.Categories.NewSubcategory(Category.GetCategory(lampDoc, BuiltInCategory.OST_GenericModel), "Glass");
             doc.AddElement(new Family("Lamp", generic, lampDoc));
+            // A second family of the category, with a name of its own, is listed under itself only.
+            doc.Settings.Categories.NewSubcategory(generic, "Steel");
+            Document bracketDoc = new Document();
+            bracketDoc.Settings.Categories.NewSubcategory(Category.GetCategory(bracketDoc, BuiltInCategory.OST_GenericModel), "Steel");
+            doc.AddElement(new Family("Bracket", generic, bracketDoc));
 
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);
             Host.Run(new SubcategoriesManage(), doc, folder);
 
-            Assert.Equal(new[] { "Glass" }, SubcategoryNames(doc, BuiltInCategory.OST_GenericModel));
-            Assert.Contains("Lamp", File.ReadAllText(Path.Combine(folder, @"F:\families1.txt")));
+            Assert.Equal(new[] { "Glass", "Steel" }, SubcategoryNames(doc, BuiltInCategory.OST_GenericModel));
+            string families1 = File.ReadAllText(Path.Combine(folder, @"F:\families1.txt"));
+            string lampEntry = families1.Substring(families1.IndexOf("Lamp"), families1.IndexOf("Bracket") - families1.IndexOf("Lamp"));
+            Assert.Contains("Glass", lampEntry);
+            Assert.DoesNotContain("Steel", lampEntry);
             Assert.Contains("Glass", File.ReadAllText(Path.Combine(folder, @"F:\families2.txt")));
             Assert.Contains("Frame", File.ReadAllText(Path.Combine(folder, @"F:\families3.txt")));
             Directory.Delete(folder, true);
@@ -57,7 +65,7 @@ namespace ALBETRA.Tests
             }
             string output = Host.Run(new SubcategoriesManage(), doc, folder);
 
-            Assert.Equal(new[] { "Glass" }, SubcategoryNames(doc, BuiltInCategory.OST_GenericModel));
+            Assert.Equal(new[] { "Glass", "Steel" }, SubcategoryNames(doc, BuiltInCategory.OST_GenericModel));
             Assert.Contains(@"File not saved to F:\families3.txt", output);
             Assert.DoesNotContain("File saved", output);
             Directory.Delete(folder, true);
